@@ -1,0 +1,19 @@
+using Havok.Vdb.Model;
+
+namespace Havok.Vdb
+{
+	internal partial class AutoHandleWidgetBase : PropLineGraphWidgetBase
+	{
+		internal unsafe AutoHandleWidgetBase(RenderSurface surface, hkgVdbWidgetManager* manager, string name)
+			: this(surface, manager, name, -1)
+		{
+		}
+
+		protected override void InitCustomWidget()
+		{
+			// Pushes the current options into the freshly created native widget, with no sender or
+			// event details.
+			OnPropertyChanged(null, null);
+		}
+	}
+}

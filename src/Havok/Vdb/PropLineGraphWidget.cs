@@ -1,0 +1,140 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Collections.Specialized;
+using System.ComponentModel;
+using Havok.Vdb.Model;
+
+namespace Havok.Vdb
+{
+	internal partial class PropLineGraphWidget : AutoHandleWidgetBase
+	{
+		internal IList<VdbObjectWatch> m_watches = null;
+
+		internal unsafe PropLineGraphWidget(RenderSurface surface, hkgVdbWidgetManager* manager, string name)
+			: base(surface, manager, name)
+		{
+			bool flag = false;
+			try
+			{
+				// The collection handler is attached before registration, so edits made after this
+				// point reach the native widget.
+				NotifyCollectionChangedEventHandler handler = OnCollectionChanged;
+				ObservableCollection<VdbObjectWatch> observableCollection = new ObservableCollection<VdbObjectWatch>();
+				observableCollection.CollectionChanged += handler;
+				PropertyChangedEventHandler onChange = OnPropertyChanged;
+				_Options.AddProperty("Watches", observableCollection, onChange);
+				flag = true;
+			}
+			finally
+			{
+				if (!flag)
+				{
+					base.Dispose(true);
+				}
+			}
+		}
+
+		protected unsafe void RemoveAllWatches()
+		{
+			// Every known watch is unsubscribed before the native list is cleared.
+			PropertyChangedEventHandler handler = OnWatchPropertyChanged;
+			foreach (VdbObjectWatch watch in m_watches)
+			{
+				watch.PropertyChanged -= handler;
+			}
+			Module1.ctv((hkgVdbPropLineGraphWidget*)m_widget);
+		}
+
+		protected void RefreshWatch(VdbObjectWatch watch)
+		{
+			// Remove, then re-add. If the re-add is rejected, the watch stays removed and the call
+			// throws.
+			RemoveWatch(watch);
+			if (!AddWatch(watch))
+			{
+				throw new ArgumentException();
+			}
+		}
+
+		internal unsafe void OnCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+		{
+			// Changes made before the native widget exists are dropped. A later Reset from
+			// OnPropertyChanged replays the whole collection.
+			if (m_widget == null)
+			{
+				return;
+			}
+			ObservableCollection<VdbObjectWatch> observableCollection = (ObservableCollection<VdbObjectWatch>)sender;
+			List<VdbObjectWatch> list = new List<VdbObjectWatch>();
+			switch (e.Action)
+			{
+			case NotifyCollectionChangedAction.Reset:
+			{
+				RemoveAllWatches();
+				foreach (VdbObjectWatch watch in observableCollection)
+				{
+					if (!AddWatch(watch))
+					{
+						list.Add(watch);
+					}
+				}
+				break;
+			}
+			case NotifyCollectionChangedAction.Add:
+			case NotifyCollectionChangedAction.Remove:
+			case NotifyCollectionChangedAction.Replace:
+			{
+				// Remove and Replace detach old items first. Replace then adds its new items the
+				// same way Add does.
+				if (e.Action != NotifyCollectionChangedAction.Add)
+				{
+					foreach (VdbObjectWatch oldItem in e.OldItems)
+					{
+						RemoveWatch(oldItem);
+					}
+				}
+				if (e.Action == NotifyCollectionChangedAction.Remove)
+				{
+					break;
+				}
+				foreach (VdbObjectWatch newItem in e.NewItems)
+				{
+					if (!AddWatch(newItem))
+					{
+						list.Add(newItem);
+					}
+				}
+				break;
+			}
+			}
+			// Watches the native side refused are taken back out of the collection. The handler is
+			// detached meanwhile so those removals do not re-enter here.
+			if (list.Count > 0)
+			{
+				NotifyCollectionChangedEventHandler handler = OnCollectionChanged;
+				ObservableCollection<VdbObjectWatch> obj = (ObservableCollection<VdbObjectWatch>)_Options.GetPropertyValue("Watches");
+				obj.CollectionChanged -= handler;
+				foreach (VdbObjectWatch rejected in list)
+				{
+					obj.Remove(rejected);
+				}
+				obj.CollectionChanged += handler;
+			}
+		}
+
+		internal void OnPropertyChanged(object sender, PropertyChangedEventArgs e)
+		{
+			object propertyValue = _Options.GetPropertyValue(e.PropertyName);
+			// Any change to Watches is treated as a full Reset, rebuilding the native list from
+			// the collection.
+			if (e.PropertyName == "Watches")
+			{
+				ObservableCollection<VdbObjectWatch> obj = (ObservableCollection<VdbObjectWatch>)propertyValue;
+				NotifyCollectionChangedEventHandler onCollectionChanged = OnCollectionChanged;
+				NotifyCollectionChangedEventArgs e2 = new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset);
+				onCollectionChanged(obj, e2);
+			}
+		}
+	}
+}

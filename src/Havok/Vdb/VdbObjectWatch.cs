@@ -1,0 +1,73 @@
+using System;
+using System.ComponentModel;
+using System.Windows.Media;
+
+namespace Havok.Vdb
+{
+	public class VdbObjectWatch
+	{
+		public VdbObjectWatch(VdbObject vdbObject)
+		{
+			this._Object = vdbObject;
+			// Every new watch starts with the colour built from 0xffffff.
+			Color c = NativeMethods.ReadColorFromHkAlt(0xffffff);
+			this._Color = c;
+		}
+
+		#region Public Imports
+		/// <summary>
+		/// A watch with no object reports id 0.
+		/// </summary>
+		public UInt64 Id { get { return this._Object == null ? 0 : this._Object.Id; } }
+		public String PropPath { get { return this._PropPath; } }
+		/// <summary>
+		/// Without a set title this composes "id:path", for example "42:Position".
+		/// </summary>
+		public String Title { get { return this._Title ?? string.Format("{0}:{1}", Id, _PropPath); } }
+		public Color Color {
+			get { return this._Color; }
+			set
+			{
+				// Equal colours raise no change notification.
+				if (_Color != value)
+				{
+					Color original = this._Color;
+					// If a PropertyChanged handler throws, the old colour is restored and the
+					// exception is swallowed, so listeners never see a change that failed.
+					try
+					{
+						this._Color = value;
+						raise_PropertyChanged(this, new PropertyChangedEventArgs("Color"));
+					}
+					catch (Exception)
+					{
+						this._Color = original;
+					}
+				}
+			}
+		}
+		#endregion
+
+		#region State
+		internal VdbObject		_Object;
+		private string			_PropPath;
+		private string			_Title;
+		private Color			_Color;
+		#endregion
+
+		#region PropertyChanged
+		public virtual event PropertyChangedEventHandler PropertyChanged;
+
+		protected virtual void raise_PropertyChanged(object sender, PropertyChangedEventArgs e)
+		{
+			// Copying the delegate first avoids a race with a subscriber leaving between the null
+			// check and the call.
+			PropertyChangedEventHandler handler = PropertyChanged;
+			if (handler != null)
+			{
+				handler(sender, e);
+			}
+		}
+		#endregion
+	}
+}
