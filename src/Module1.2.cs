@@ -25,10 +25,10 @@ internal partial class Module1
     internal static unsafe Havok.Vdb.Vector ReadVector(hkVector4f* hkvec)
     {
         Havok.Vdb.Vector vec = new Havok.Vdb.Vector();
-        vec.X = *eqj(hkvec, 0);
-        vec.Y = *eqj(hkvec, 1);
-        vec.Z = *eqj(hkvec, 2);
-        vec.W = *eqj(hkvec, 3);
+        vec.X = *ComponentAt(hkvec, 0);
+        vec.Y = *ComponentAt(hkvec, 1);
+        vec.Z = *ComponentAt(hkvec, 2);
+        vec.W = *ComponentAt(hkvec, 3);
         return vec;
     }
 

@@ -41,7 +41,7 @@ internal unsafe partial class Module1
             // another type. In that case the next line throws NullReferenceException inside a
             // native callback.
             var h = GetHandleTarget((WeakRoot *)e).Target as Client;
-            h.raise_Connecting(h, p);
+            h.OnConnecting(p);
         }
     }
     /// <summary>
@@ -54,7 +54,7 @@ internal unsafe partial class Module1
         {
             var p = CreateConnectionInfo(connection);
             var h = GetHandleTarget((WeakRoot *)e).Target as Client;
-            h.raise_Connected(h, p);
+            h.OnConnected(p);
         }
     }
     /// <summary>
@@ -67,7 +67,7 @@ internal unsafe partial class Module1
         {
             var p = CreateConnectionInfo(connection);
             var h = GetHandleTarget((WeakRoot *)e).Target as Client;
-            h.raise_Disconnecting(h, p);
+            h.OnDisconnecting(p);
         }
     }
     /// <summary>
@@ -79,7 +79,7 @@ internal unsafe partial class Module1
         {
             var p = CreateConnectionInfo(connection);
             var h = GetHandleTarget((WeakRoot *)e).Target as Client;
-            h.raise_Disconnected(h, p);
+            h.OnDisconnected(p);
         }
     }
 

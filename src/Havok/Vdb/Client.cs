@@ -43,28 +43,28 @@ namespace Havok.Vdb
 		/// The value is read from the native client on each get, so two reads in a row may differ
 		/// while frames are processed.
 		/// </summary>
-		public FrameState FrameState { get { return (FrameState)NativeMethods.GetFrameStatus(m_client); } }
+		public FrameState FrameState { get { return (FrameState)Module1.GetFrameStatus(m_client); } }
 		public ConnectionType ConnectedSource
 		{
 			get {
 				// Walks the source connections in order and reports the first one that is a file
 				// stream or a network client. No-op connections are skipped by following their
 				// next link.
-				hkVdbConnection* source = NativeMethods.GetFirstConnection(m_client, hkVdbConnectionUse.Enum.SOURCE);
+				hkVdbConnection* source = Module1.GetFirstConnection(m_client, hkVdbConnectionUse.Enum.SOURCE);
 				while (source != null)
 				{
-					if (NativeMethods.IsFileStream(source) != null)
+					if (Module1.IsFileStream(source) != null)
 						return ConnectionType.File;
-					if (NativeMethods.IsNetworkClient(source) != null)
+					if (Module1.IsNetworkClient(source) != null)
 						return ConnectionType.Network;
 
-					hkVdbNoOpConnection* pNoOp = NativeMethods.IsNoOp(source);
+					hkVdbNoOpConnection* pNoOp = Module1.IsNoOp(source);
 
 					// Shouldn't hit this since the client should be in connected state
 					if (pNoOp == null)
 						throw new InvalidOperationException("Unknown connection source");
 
-					source = NativeMethods.GetNextConnection(pNoOp);
+					source = Module1.GetNextConnection(pNoOp);
 				}
 				// Reached when there is no source, or when the chain held only no-op connections.
 				return ConnectionType.None;
@@ -108,14 +108,14 @@ namespace Havok.Vdb
 		{
 			// Sets up native thread memory from the current memory state. It is meant to be called
 			// on the background thread itself before that thread uses the client.
-			NativeMethods.InitThreadMemory(NativeMethods.CaptureMemoryState());
+			Module1.InitThreadMemory(Module1.CaptureMemoryState());
 		}
 		public void QuitBackgroundThread() {
 		}
 
 		public float  CmdInputBufferDurationMs
 		{
-			get { return NativeMethods.GetCommandInputBufferDuration(m_client); }
+			get { return Module1.GetCommandInputBufferDuration(m_client); }
 		}
 		#endregion
 

@@ -6,7 +6,6 @@ using System.Diagnostics.CodeAnalysis;
 using System.Windows.Threading;
 using Havok;
 using Havok.Vdb;
-using HkVdbWpf;
 
 namespace Havok.Vdb
 {

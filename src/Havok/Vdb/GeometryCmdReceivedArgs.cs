@@ -6,7 +6,6 @@ using System.Runtime.CompilerServices;
 using System.Windows.Threading;
 using Havok;
 using Havok.Vdb;
-using HkVdbWpf;
 
 namespace Havok.Vdb
 {

@@ -28,7 +28,7 @@ namespace Havok.Vdb
 					// The native block is allocated with a fixed size of 616 bytes. The same size
 					// must be passed to the release call below, or the wrong amount would be
 					// freed.
-					hkgVdbStatLineGraphWidget * memory = (hkgVdbStatLineGraphWidget *)Module1.cox(616uL);
+					hkgVdbStatLineGraphWidget * memory = (hkgVdbStatLineGraphWidget *)Module1.AllocateNative(616uL);
 					bool constructed = false;
 					hkgVdbStatLineGraphWidget * widget;
 					try
@@ -51,7 +51,7 @@ namespace Havok.Vdb
 						// nothing is freed for it.
 						if (!constructed)
 						{
-							Module1.coy(memory, 616uL);
+							Module1.FreeNative(memory, 616uL);
 						}
 					}
 					// Creation happens only on the first install. Uninstalling keeps m_widget, so
@@ -85,7 +85,7 @@ namespace Havok.Vdb
 
 namespace Havok.Vdb
 {
-	internal  class StatLineGraphWidget : StatLineGraphWidgetBase
+	internal partial class StatLineGraphWidget : StatLineGraphWidgetBase
 	{
 		protected override  void InitCustomWidget()
 		{
@@ -115,7 +115,7 @@ namespace Havok.Vdb
 			{
 				if (m_widget == null && value)
 				{
-					hkgVdbLocalStatLineGraphWidget * memory = (hkgVdbLocalStatLineGraphWidget *)Module1.cpa(616uL);
+					hkgVdbLocalStatLineGraphWidget * memory = (hkgVdbLocalStatLineGraphWidget *)Module1.AllocateNative(616uL);
 					bool constructed = false;
 					hkgVdbLocalStatLineGraphWidget * widget;
 					try
@@ -135,7 +135,7 @@ namespace Havok.Vdb
 					{
 						if (!constructed)
 						{
-							Module1.cpb(memory, 616uL);
+							Module1.FreeNative(memory, 616uL);
 						}
 					}
 					m_widget= (hkgVdbWidget *)widget;
@@ -165,7 +165,7 @@ namespace Havok.Vdb
 
 namespace Havok.Vdb
 {
-	internal  class LocalStatLineGraphWidget : LocalStatLineGraphWidgetBase
+	internal partial class LocalStatLineGraphWidget : LocalStatLineGraphWidgetBase
 	{
 		protected override  void InitCustomWidget()
 		{
@@ -193,7 +193,7 @@ namespace Havok.Vdb
 			{
 				if (m_widget == null && value)
 				{
-					hkgVdbLocalLiveStatLineGraphWidget * memory = (hkgVdbLocalLiveStatLineGraphWidget *)Module1.cpd(616uL);
+					hkgVdbLocalLiveStatLineGraphWidget * memory = (hkgVdbLocalLiveStatLineGraphWidget *)Module1.AllocateNative(616uL);
 					bool constructed = false;
 					hkgVdbLocalLiveStatLineGraphWidget * widget;
 					try
@@ -213,7 +213,7 @@ namespace Havok.Vdb
 					{
 						if (!constructed)
 						{
-							Module1.cpe(memory, 616uL);
+							Module1.FreeNative(memory, 616uL);
 						}
 					}
 					m_widget= (hkgVdbWidget *)widget;
@@ -243,7 +243,7 @@ namespace Havok.Vdb
 
 namespace Havok.Vdb
 {
-	internal  class LocalLiveStatLineGraphWidget : LocalLiveStatLineGraphWidgetBase
+	internal partial class LocalLiveStatLineGraphWidget : LocalLiveStatLineGraphWidgetBase
 	{
 		protected override  void InitCustomWidget()
 		{
@@ -271,7 +271,7 @@ namespace Havok.Vdb
 			{
 				if (m_widget == null && value)
 				{
-					hkgVdbMemStatLineGraphWidget * memory = (hkgVdbMemStatLineGraphWidget *)Module1.cpg(616uL);
+					hkgVdbMemStatLineGraphWidget * memory = (hkgVdbMemStatLineGraphWidget *)Module1.AllocateNative(616uL);
 					bool constructed = false;
 					hkgVdbMemStatLineGraphWidget * widget;
 					try
@@ -291,7 +291,7 @@ namespace Havok.Vdb
 					{
 						if (!constructed)
 						{
-							Module1.cph(memory, 616uL);
+							Module1.FreeNative(memory, 616uL);
 						}
 					}
 					m_widget= (hkgVdbWidget *)widget;
@@ -321,7 +321,7 @@ namespace Havok.Vdb
 
 namespace Havok.Vdb
 {
-	internal  class MemStatLineGraphWidget : MemStatLineGraphWidgetBase
+	internal partial class MemStatLineGraphWidget : MemStatLineGraphWidgetBase
 	{
 		protected override  void InitCustomWidget()
 		{
@@ -351,7 +351,7 @@ namespace Havok.Vdb
 				{
 					// This widget type uses 392 bytes, and the allocate and release calls must
 					// agree on that size.
-					hkgVdbGroupMemLineGraphWidget * memory = (hkgVdbGroupMemLineGraphWidget *)Module1.cpj(392uL);
+					hkgVdbGroupMemLineGraphWidget * memory = (hkgVdbGroupMemLineGraphWidget *)Module1.AllocateNative(392uL);
 					bool constructed = false;
 					hkgVdbGroupMemLineGraphWidget * widget;
 					try
@@ -371,7 +371,7 @@ namespace Havok.Vdb
 					{
 						if (!constructed)
 						{
-							Module1.cpk(memory, 392uL);
+							Module1.FreeNative(memory, 392uL);
 						}
 					}
 					m_widget= (hkgVdbWidget *)widget;
@@ -401,7 +401,7 @@ namespace Havok.Vdb
 
 namespace Havok.Vdb
 {
-	internal  class GroupMemLineGraphWidget : GroupMemLineGraphWidgetBase
+	internal partial class GroupMemLineGraphWidget : GroupMemLineGraphWidgetBase
 	{
 		protected override  void InitCustomWidget()
 		{
@@ -437,7 +437,7 @@ namespace hkReflect
 
 namespace Havok.Vdb
 {
-	internal  class NativeVdbLiveObject : VdbLiveObject
+	internal partial class NativeVdbLiveObject : VdbLiveObject
 	{
 		public override  string ToString()
 		{
@@ -653,7 +653,7 @@ namespace Havok.Vdb
 
 namespace Havok.Vdb
 {
-	internal  class NativeVdbReadOnlyObject : NativeDisposableReadOnlyObject, VdbReadOnlyObject, INativeResurrectable
+	internal partial class NativeVdbReadOnlyObject : NativeDisposableReadOnlyObject, VdbReadOnlyObject, INativeResurrectable
 	{
 		private ulong m_id;
 		

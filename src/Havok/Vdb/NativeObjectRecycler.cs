@@ -2,14 +2,13 @@ using System;
 using System.Threading;
 namespace Havok.Vdb
 {
-	using Object = Havok.Vdb.Convert.Object;
 
 	static class NativeObjectRecycler
 	{
 		/// <summary>
 		/// Parks a wrapper for reuse. Once the pool is destroyed, wrappers are destroyed instead.
 		/// </summary>
-		internal unsafe static void Return(Object.NativeReadOnlyObject obj, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool reregisterForFinalization)
+		internal unsafe static void Return(Convert.Object.NativeReadOnlyObject obj, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool reregisterForFinalization)
 		{
 			if (s_resurrectionPool.m_destroyed)
 			{
@@ -48,9 +47,9 @@ namespace Havok.Vdb
 		/// Reuses a pooled wrapper when one is available. If resurrection fails or throws, a new
 		/// wrapper is built instead.
 		/// </summary>
-		internal unsafe static Object.NativeReadOnlyObject Create(hkReflect.RecordVar* recordVar)
+		internal unsafe static Convert.Object.NativeReadOnlyObject Create(hkReflect.RecordVar* recordVar)
 		{
-			Object.NativeReadOnlyObject nativeReadOnlyObject = null;
+			Convert.Object.NativeReadOnlyObject nativeReadOnlyObject = null;
 			Monitor.Enter(s_resurrectionPool);
 			if (s_resurrectionPool.Count > 0)
 			{
@@ -71,7 +70,7 @@ namespace Havok.Vdb
 				{
 				}
 			}
-			return new Object.NativeReadOnlyObject(recordVar);
+			return new Convert.Object.NativeReadOnlyObject(recordVar);
 		}
 	}
 }

@@ -2,7 +2,6 @@ using System;
 using System.Threading;
 namespace Havok.Vdb
 {
-	using Object = Havok.Vdb.Convert.Object;
 
 	static class NativePropertySetRecycler
 	{
@@ -10,7 +9,7 @@ namespace Havok.Vdb
 		/// Same pooling as NativeObjectRecycler, but for property-set wrappers. When the pool is
 		/// destroyed, each wrapper is destroyed outright.
 		/// </summary>
-		internal unsafe static void Return(Object.NativeReadOnlyObjectPropertySet obj, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool reregisterForFinalization)
+		internal unsafe static void Return(Convert.Object.NativeReadOnlyObjectPropertySet obj, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool reregisterForFinalization)
 		{
 			if (s_resurrectionPool.m_destroyed)
 			{
@@ -49,9 +48,9 @@ namespace Havok.Vdb
 		/// Tries a pooled wrapper first. When Resurrect returns false or throws, the popped
 		/// instance is dropped and a new wrapper is created with the same arguments.
 		/// </summary>
-		internal unsafe static Object.NativeReadOnlyObjectPropertySet Create(hkReflect.RecordVar* recordVar, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool isVarRecordVar)
+		internal unsafe static Convert.Object.NativeReadOnlyObjectPropertySet Create(hkReflect.RecordVar* recordVar, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool isVarRecordVar)
 		{
-			Object.NativeReadOnlyObjectPropertySet nativeReadOnlyObjectPropertySet = null;
+			Convert.Object.NativeReadOnlyObjectPropertySet nativeReadOnlyObjectPropertySet = null;
 			Monitor.Enter(s_resurrectionPool);
 			if (s_resurrectionPool.Count > 0)
 			{
@@ -72,7 +71,7 @@ namespace Havok.Vdb
 				{
 				}
 			}
-			return new Object.NativeReadOnlyObjectPropertySet(recordVar, isVarRecordVar);
+			return new Convert.Object.NativeReadOnlyObjectPropertySet(recordVar, isVarRecordVar);
 		}
 	}
 }

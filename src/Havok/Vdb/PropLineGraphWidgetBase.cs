@@ -19,7 +19,7 @@ namespace Havok.Vdb
 				// uninstalling does not drop it.
 				if (m_widget == null && value)
 				{
-					hkgVdbPropLineGraphWidget* ptr = (hkgVdbPropLineGraphWidget*)Module1.cpl(440uL);
+					hkgVdbPropLineGraphWidget* ptr = (hkgVdbPropLineGraphWidget*)Module1.AllocateNative(440uL);
 					bool flag = false;
 					hkgVdbPropLineGraphWidget* result;
 					try
@@ -40,7 +40,7 @@ namespace Havok.Vdb
 						// Reached only when the call above threw.
 						if (!flag)
 						{
-							Module1.cpm(ptr, 440uL);
+							Module1.FreeNative(ptr, 440uL);
 						}
 					}
 					m_widget = (hkgVdbWidget*)result;

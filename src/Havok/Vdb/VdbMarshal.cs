@@ -21,7 +21,7 @@ namespace Havok.Vdb
     /// <summary>
     /// Where the client's data comes from; None means no session is attached.
     /// </summary>
-    public enum ConnectedSource
+    public enum ConnectionType
     {
         None,
         File,
@@ -31,7 +31,7 @@ namespace Havok.Vdb
     /// <summary>
     /// Progress of a simulation step as seen by the client.
     /// </summary>
-    public enum StepState
+    public enum FrameState
     {
         NotStarted,
         Started,

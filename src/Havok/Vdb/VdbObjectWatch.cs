@@ -10,7 +10,7 @@ namespace Havok.Vdb
 		{
 			this._Object = vdbObject;
 			// Every new watch starts with the colour built from 0xffffff.
-			Color c = NativeMethods.ReadColorFromHkAlt(0xffffff);
+			Color c = Module1.ReadColorFromHkAlt(0xffffff);
 			this._Color = c;
 		}
 

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace Havok.Vdb.Convert.Object
 {
-	unsafe class NativeReadOnlyObject : NativeObjectWrapper, Havok.Vdb.Object
+	unsafe partial class NativeReadOnlyObject : NativeObjectWrapper, Havok.Vdb.Object
 	{
 		/// <summary>
 		/// Two views over the same native object, one friendly and one raw.
@@ -13,7 +13,7 @@ namespace Havok.Vdb.Convert.Object
 
 		// IReadOnlyObject
 		#region Implementation of IReadOnlyObject
-		public virtual long Ptr { get { return NativeMethods.GetObjectPtr((hkReflect.Var*)m_nativePropSet.m_hkobject); } }
+		public virtual long Ptr { get { return Module1.GetObjectPtr((hkReflect.Var*)m_nativePropSet.m_hkobject); } }
 		#endregion
 
 		// IReadOnlyObject

@@ -24,13 +24,13 @@ namespace Havok.Vdb.Convert.Object
 		#region Implementation of IEnumerable
 		public virtual IEnumerator<KeyValuePair<String, IProperty>> GetEnumerator()
 		{
-			return NativeMethods.ConvertPropertyPairs(new NativePropertyEnumerator(m_hkobject, m_raw));
+			return Module1.ConvertPropertyPairs(new NativePropertyEnumerator(m_hkobject, m_raw));
 		}
 		#endregion
 
 		// IEnumerable
 		#region Implementation of IEnumerable
-		public virtual IEnumerator GetEnumeratorNonGeneric() { return NativeMethods.ConvertPropertyPairs(new NativePropertyEnumerator(m_hkobject, m_raw)); }
+		public virtual IEnumerator GetEnumeratorNonGeneric() { return Module1.ConvertPropertyPairs(new NativePropertyEnumerator(m_hkobject, m_raw)); }
 		#endregion
 
 		#region Implementation of IEnumerable
@@ -39,17 +39,17 @@ namespace Havok.Vdb.Convert.Object
 
 		// IReadOnlyDictionary<String,IProperty>
 		#region Implementation of IReadOnlyDictionary<String,IProperty>
-		public virtual IEnumerable<String> Keys { get { return NativeMethods.ToPropertyDictionary(new NativePropertyEnumerator(m_hkobject, m_raw)).Keys; } }
+		public virtual IEnumerable<String> Keys { get { return Module1.ToPropertyDictionary(new NativePropertyEnumerator(m_hkobject, m_raw)).Keys; } }
 		#endregion
 
 		// IReadOnlyDictionary<String,IProperty>
 		#region Implementation of IReadOnlyDictionary<String,IProperty>
-		public virtual IEnumerable<IProperty> Values { get { return NativeMethods.ToPropertyDictionary(new NativePropertyEnumerator(m_hkobject, m_raw)).Values; } }
+		public virtual IEnumerable<IProperty> Values { get { return Module1.ToPropertyDictionary(new NativePropertyEnumerator(m_hkobject, m_raw)).Values; } }
 		#endregion
 
 		// IReadOnlyCollection<KeyValuePair<String,IProperty>>
 		#region Implementation of IReadOnlyCollection<KeyValuePair<String,IProperty>>
-		public virtual Int32 Count { get { return NativeMethods.GetPropertyCount(m_hkobject); } }
+		public virtual Int32 Count { get { return Module1.GetPropertyCount(m_hkobject); } }
 		#endregion
 
 		// IReadOnlyDictionary<String,IProperty>
@@ -74,7 +74,7 @@ namespace Havok.Vdb.Convert.Object
 			// Releases the single reference this wrapper holds. Clearing the pointer makes a
 			// second Destroy a no-op.
 			if (m_hkobject != null)
-				NativeMethods.ReduceReference(m_hkobject, 1);
+				Module1.ReduceReference(m_hkobject, 1);
 			m_hkobject = null;
 		}
 		#endregion
@@ -130,9 +130,9 @@ namespace Havok.Vdb.Convert.Object
 			public virtual unsafe void Reset() {
 				if (m_iterator != null)
 				{
-					NativeMethods.DisposeReflectVarIterator(m_iterator);
+					Module1.DisposeReflectVarIterator(m_iterator);
 					// The size passed to delete must match how the native iterator was allocated.
-					NativeMethods.delete(m_iterator, 56);
+					Module1.delete(m_iterator, 56);
 				}
 				// Clearing the pointer keeps a later Reset or Dispose from freeing the iterator
 				// twice.
@@ -168,10 +168,10 @@ namespace Havok.Vdb.Convert.Object
 			{
 				if (m_iterator != null)
 				{
-					NativeMethods.DisposeReflectVarIterator(m_iterator);
+					Module1.DisposeReflectVarIterator(m_iterator);
 					// The pointer is not cleared here, so a Reset after Dispose would free it
 					// again.
-					NativeMethods.delete(m_iterator, 56);
+					Module1.delete(m_iterator, 56);
 				}
 			}
 			#endregion
