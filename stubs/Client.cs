@@ -104,9 +104,9 @@ internal unsafe partial class Module1
         var c = ClientStandIn(client);
         foreach (var use in new[] { hkVdbConnectionUse.Enum.SOURCE, hkVdbConnectionUse.Enum.APPLICATION })
             c.m_connections[use] = (IntPtr)NewConnection(new hkVdbConnectionStandIn { m_kind = kind, m_filePath = filePath, m_machineName = machineName, m_port = port });
-        hkVdbSignalResult result;
+        hkVdbSignalResult* result = stackalloc hkVdbSignalResult[1];
         foreach (var use in new[] { hkVdbConnectionUse.Enum.SOURCE, hkVdbConnectionUse.Enum.APPLICATION })
-            c.m_connecting.Fire((s, slot) => slot((void*)s, client, use, (hkVdbConnection*)c.m_connections[use], &result));
+            c.m_connecting.Fire((s, slot) => slot((void*)s, client, use, (hkVdbConnection*)c.m_connections[use], result));
         foreach (var use in new[] { hkVdbConnectionUse.Enum.SOURCE, hkVdbConnectionUse.Enum.APPLICATION })
             c.m_connected.Fire((s, slot) => slot((void*)s, client, use, (hkVdbConnection*)c.m_connections[use]));
     }
@@ -114,10 +114,10 @@ internal unsafe partial class Module1
     internal static void hkVdbClient_disconnect(hkVdbClient* client)
     {
         var c = ClientStandIn(client);
-        hkVdbSignalResult result;
+        hkVdbSignalResult* result = stackalloc hkVdbSignalResult[1];
         var uses = new List<hkVdbConnectionUse.Enum>(c.m_connections.Keys);
         foreach (var use in uses)
-            c.m_disconnecting.Fire((s, slot) => slot((void*)s, client, use, (hkVdbConnection*)c.m_connections[use], &result));
+            c.m_disconnecting.Fire((s, slot) => slot((void*)s, client, use, (hkVdbConnection*)c.m_connections[use], result));
         foreach (var use in uses)
             c.m_disconnected.Fire((s, slot) => slot((void*)s, client, use, (hkVdbConnection*)c.m_connections[use]));
         foreach (var use in uses)

@@ -9,6 +9,11 @@ namespace Havok.Vdb
 		{
 		}
 
+		internal unsafe AutoHandleWidgetBase(RenderSurface surface, hkgVdbWidgetManager* manager, string name, int handle)
+			: base(surface, manager, name, handle)
+		{
+		}
+
 		protected override void InitCustomWidget()
 		{
 			// Pushes the current options into the freshly created native widget, with no sender or

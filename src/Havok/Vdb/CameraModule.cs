@@ -67,6 +67,7 @@ namespace Havok.Vdb
         [return: MarshalAs(UnmanagedType.U1)]
         public bool UpdateProperties([MarshalAs(UnmanagedType.U1)] bool displayOptionsSet)
         {
+            ReadReportedCameras();
             // Copied to a local so the null check and the update calls use the same instance.
             CameraProperties renderCamProperties = m_renderCameraProperties;
             if (renderCamProperties != null)
@@ -174,6 +175,33 @@ namespace Havok.Vdb
             {
                 controller.SetEnabled(enabled);
             }
+        }
+
+        unsafe hkgVdbCameraInfo* GetCameraInfo(string cameraName)
+        {
+            return Module1.hkgVdbPlugin_getCameraInfo(m_plugin, cameraName);
+        }
+
+        // The plugin reports its cameras at any time; they are picked up here, between frames, on
+        // the render thread that calls UpdateProperties. Cameras the plugin dropped leave the map;
+        // with no plugin there is no render camera.
+        unsafe void ReadReportedCameras()
+        {
+            if (m_plugin == null)
+            {
+                m_renderCameraProperties = null;
+                return;
+            }
+            ICollection<string> names = Module1.hkgVdbPlugin_getCameraNames(m_plugin);
+            foreach (string name in m_cameraNameToCameraProperties.Keys.Where(n => !names.Contains(n)).ToList())
+            {
+                m_cameraNameToCameraProperties.Remove(name);
+            }
+            foreach (string name in names.Where(n => !m_cameraNameToCameraProperties.ContainsKey(n)))
+            {
+                m_cameraNameToCameraProperties.Add(name, new CameraProperties(m_plugin, name));
+            }
+            m_renderCameraProperties = GetCameraProperties(m_renderCameraName);
         }
 
         [return: MarshalAs(UnmanagedType.U1)]

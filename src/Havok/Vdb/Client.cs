@@ -96,13 +96,88 @@ namespace Havok.Vdb
 		}
 		#endregion
 
+		#region Construction
+		/// <summary>
+		/// Creates the native client, its signaler, every handler and the render surface.
+		/// </summary>
+		public Client()
+		{
+			Connecting = new ConnectionEventSource();
+			Connected = new ConnectionEventSource();
+			Disconnecting = new ConnectionEventSource();
+			Disconnected = new ConnectionEventSource();
+
+			Module1.ApplyMemoryState(Module1.CaptureMemoryState());
+			m_threadPool = Module1.hkAsyncThreadPool_new();
+			m_taskQueue = Module1.hkTaskQueue_new();
+			m_client = Module1.hkVdbClient_new(m_threadPool, m_taskQueue);
+			m_signaler = Module1.ClientSignaler_new((ClientSignaler*)Module1.AllocateNative(Module1.ClientSignalerSize), this, m_client);
+
+			_ObjectHandler = new ObjectHandler(m_client);
+			_CustomHandler = new CustomHandler(m_client);
+			_CustomPatchReportHandler = new CustomPatchReportHandler(m_client);
+			_FileHandler = new FileHandler(m_client);
+			_PlaybackHandler = new PlaybackHandler(m_client);
+			_ProcessHandler = new ProcessHandler(m_client, _ObjectHandler);
+			_SetupHandler = new SetupHandler(m_client, _ObjectHandler);
+			_StatsHandler = new StatsHandler(m_client);
+			_TextHandler = new TextHandler(m_client);
+			_DisplayHandler = new DisplayHandler(m_client);
+			_RenderSurface = new RenderSurface(m_client);
+			_ProgressReporter = new ProgressReporter(m_client);
+
+			_DisplayHandler.DisplayOptionsSet.Event += _RenderSurface.OnDisplayOptionsSet;
+			_StatsHandler.TimerNodeChanged += _RenderSurface.OnTimerNodeChanged;
+		}
+		#endregion
+
 		#region Methods
 		/// <summary>
-		/// A timeout of -1 is passed through to the overload, which is not shown here.
+		/// A timeout of -1 is passed through to the overload below.
 		/// </summary>
 		public FrameState Process() { return Process(-1); }
 
+		/// <summary>
+		/// Hands every command received since the last call to the handlers, in order.
+		/// </summary>
+		public FrameState Process(int timeout) { return (FrameState)Module1.hkVdbClient_step(m_client, timeout); }
+
+		public void ConnectToNetwork(string machineName, ushort port)
+		{
+			Module1.hkVdbClient_connectToNetwork(m_client, machineName, port);
+		}
+
+		public void ConnectToFile(string filePath)
+		{
+			if (!Module1.hkVdbClient_connectToFile(m_client, filePath))
+				throw new System.IO.FileNotFoundException("Cannot open the capture file.", filePath);
+		}
+
+		public void Disconnect()
+		{
+			Module1.hkVdbClient_disconnect(m_client);
+		}
+
 		public void EnableServerDiscovery(ushort port) { EnableServerDiscovery(port, 1000); }
+
+		/// <summary>
+		/// Listens for servers advertising on the port; DiscoveredServers lists those heard since.
+		/// </summary>
+		public void EnableServerDiscovery(ushort port, int intervalMs)
+		{
+			Module1.hkVdbClient_enableServerDiscovery(m_client, port, intervalMs);
+		}
+
+		public System.Collections.Generic.IReadOnlyList<ServerInfo> DiscoveredServers
+		{
+			get
+			{
+				var servers = new System.Collections.Generic.List<ServerInfo>();
+				for (int i = 0; i < Module1.hkVdbClient_getNumDiscoveredServers(m_client); i++)
+					servers.Add(Module1.CreateServerInfo(Module1.hkVdbClient_getDiscoveredServer(m_client, i)));
+				return servers.AsReadOnly();
+			}
+		}
 
 		public void InitBackgroundThread()
 		{
@@ -129,6 +204,32 @@ namespace Havok.Vdb
 			if (_RenderSurface != null)
 				_RenderSurface.Dispose();
 			DisposeUnmanaged();
+		}
+
+		/// <summary>
+		/// Releases the handlers, the signaler and the native client, once.
+		/// </summary>
+		private void DisposeUnmanaged()
+		{
+			if (m_client == null)
+				return;
+			_ProgressReporter?.Dispose();
+			_DisplayHandler?.Dispose();
+			_TextHandler?.Dispose();
+			_StatsHandler?.Dispose();
+			_SetupHandler?.Dispose();
+			_ProcessHandler?.Dispose();
+			_PlaybackHandler?.Dispose();
+			_FileHandler?.Dispose();
+			_CustomPatchReportHandler?.Dispose();
+			_CustomHandler?.Dispose();
+			_ObjectHandler?.Dispose();
+			Module1.ClientSignaler_delete(m_signaler);
+			m_signaler = null;
+			Module1.ReleaseReference((hkReferencedObject*)m_client);
+			Module1.ReleaseReference((hkReferencedObject*)m_taskQueue);
+			Module1.ReleaseReference((hkReferencedObject*)m_threadPool);
+			m_client = null;
 		}
 		#endregion
 

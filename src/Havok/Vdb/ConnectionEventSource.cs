@@ -1,5 +1,7 @@
 namespace Havok.Vdb
 {
+    public delegate void ConnectionEventHandler(Client client, ConnectionInfo info);
+
     public class ConnectionEventSource
     {
         public event ConnectionEventHandler Event;

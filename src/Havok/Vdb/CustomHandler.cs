@@ -49,6 +49,8 @@ namespace Havok.Vdb
 
 
     }
+    public delegate void CustomCmdReceivedEventHandler(CustomHandler sender, CustomCmdReceivedArgs args);
+
     /// <summary>
     /// Signaled when a custom command is received.
     /// </summary>
@@ -124,6 +126,17 @@ namespace Havok.Vdb
         void DisposeHelper()
         {
             this.__DisposeHelper();
+        }
+
+        /// <summary>
+        /// Unsubscribes and frees the signaler, once.
+        /// </summary>
+        void __DisposeHelper()
+        {
+            if (m_signaler == null)
+                return;
+            Module1.CustomHandlerSignaler_delete(m_signaler);
+            m_signaler = null;
         }
 
 

@@ -127,6 +127,17 @@ namespace Havok.Vdb
 
     }
     /// <summary>
+    /// How the values of a patch report command are given.
+    /// </summary>
+    public enum CommandValueType
+    {
+        Full,
+        Delta
+    }
+
+    public delegate void CustomPatchReportCmdReceivedEventHandler(CustomPatchReportHandler sender, CustomPatchReportCmdReceivedArgs args);
+
+    /// <summary>
     /// Signaled when a custom patch report command is received.
     /// </summary>
     public class CustomPatchReportCmdReceivedEventSource
@@ -146,5 +157,19 @@ namespace Havok.Vdb
     }
 
     public bool HasListeners { get { return m_delegate != null; } }
+    }
+
+    public sealed partial class CustomPatchReportHandler
+    {
+        /// <summary>
+        /// Unsubscribes and frees the signaler, once.
+        /// </summary>
+        unsafe void fnCleanUp()
+        {
+            if (m_signaler == null)
+                return;
+            Module1.CustomPatchReportHandlerSignaler_delete(m_signaler);
+            m_signaler = null;
+        }
     }
 }

@@ -107,6 +107,23 @@ namespace Havok.Vdb
         }
 
         /// <summary>
+        /// Releases the signaler and the default options; a second call does nothing.
+        /// </summary>
+        private unsafe void dov()
+        {
+            if (m_signaler != null)
+            {
+                Module1.DisplayHandlerSignaler_delete(m_signaler);
+                m_signaler = null;
+            }
+            if (m_defaultOptions != null)
+            {
+                Module1.cwb(m_defaultOptions, 112ul);
+                m_defaultOptions = null;
+            }
+        }
+
+        /// <summary>
         /// disposing is ignored; the same native cleanup runs either way.
         /// </summary>
         private void Dispose(bool disposing)

@@ -50,6 +50,8 @@ namespace Havok.Vdb
             get { return _MemoryStream; }
         }
     }
+    public delegate void FileCmdReceivedEventHandler(FileHandler sender, FileCmdReceivedArgs args);
+
     /// <summary>
     /// Signaled when a file command is received.
     /// </summary>
@@ -113,6 +115,17 @@ namespace Havok.Vdb
         void DisposeHelper()
         {
             this.__DisposeHelper();
+        }
+
+        /// <summary>
+        /// Unsubscribes and frees the signaler, once.
+        /// </summary>
+        void __DisposeHelper()
+        {
+            if (m_signaler == null)
+                return;
+            Module1.FileHandlerSignaler_delete(m_signaler);
+            m_signaler = null;
         }
 
 

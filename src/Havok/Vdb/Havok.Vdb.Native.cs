@@ -529,9 +529,9 @@ namespace Havok.Vdb
 		/// Reuses a dormant wrapper from the pool when one exists. If resurrection returns false or
 		/// throws, the popped object is dropped and a new wrapper is built instead.
 		/// </summary>
-		internal static unsafe NativeDisposableReadOnlyObject Create(hkReflect.RecordVar *hkobject)
+		internal static unsafe Convert.Object.NativeReadOnlyObject Create(hkReflect.RecordVar *hkobject)
 		{
-			NativeDisposableReadOnlyObject obj = null;
+			Convert.Object.NativeReadOnlyObject obj = null;
 			// The lock covers only the pop. Resurrection runs outside the lock so other threads
 			// are not blocked by native work.
 			Monitor.Enter(s_resurrectionPool);
@@ -558,7 +558,7 @@ namespace Havok.Vdb
 				}
 				
 			}
-			return new NativeDisposableReadOnlyObject(hkobject);
+			return new Convert.Object.NativeReadOnlyObject(hkobject);
 			
 		}
 		
@@ -566,7 +566,7 @@ namespace Havok.Vdb
 		/// Called from Dispose. When called from the finalizer, the object is re-registered so it
 		/// can be finalized again after it has been pooled.
 		/// </summary>
-		internal static void Return(NativeDisposableReadOnlyObject obj, [MarshalAs(UnmanagedType.U1)] bool reregisterForFinalization)
+		internal static void Return(Convert.Object.NativeReadOnlyObject obj, [MarshalAs(UnmanagedType.U1)] bool reregisterForFinalization)
 		{
 			// After static cleanup the pool no longer accepts objects, so the object's native side
 			// is destroyed directly.
@@ -606,7 +606,7 @@ namespace Havok.Vdb
 	/// Pool storage that is torn down by deterministic static cleanup. After Destroy, anything
 	/// pushed is destroyed at once instead of being stored.
 	/// </summary>
-	internal  class NativeDisposableReadOnlyObjectStack : Stack<NativeDisposableReadOnlyObject>, DeterministicStaticCleanup
+	internal  class NativeDisposableReadOnlyObjectStack : Stack<Convert.Object.NativeReadOnlyObject>, DeterministicStaticCleanup
 	{
 		public  bool m_destroyed;
 		
@@ -616,7 +616,7 @@ namespace Havok.Vdb
 			
 		}
 		
-		public virtual  void Push(NativeDisposableReadOnlyObject obj)
+		public virtual  void Push(Convert.Object.NativeReadOnlyObject obj)
 		{
 			if (!m_destroyed)
 			{
@@ -653,7 +653,7 @@ namespace Havok.Vdb
 
 namespace Havok.Vdb
 {
-	internal partial class NativeVdbReadOnlyObject : NativeDisposableReadOnlyObject, VdbReadOnlyObject, INativeResurrectable
+	internal partial class NativeVdbReadOnlyObject : Convert.Object.NativeReadOnlyObject, VdbReadOnlyObject, INativeResurrectable
 	{
 		private ulong m_id;
 		

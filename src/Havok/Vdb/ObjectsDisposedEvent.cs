@@ -13,6 +13,35 @@ namespace Havok.Vdb
 		internal IList<UInt64> _Ids;
 	}
 
+	/// <summary>
+	/// One kind of change to the debugger's objects.
+	/// </summary>
+	public abstract class ObjectsChangedEvent
+	{
+	}
+
+	/// <summary>
+	/// The changes reported together, in the order they happened.
+	/// </summary>
+	public sealed class ObjectsChangedEventArgs
+	{
+		public IList<ObjectsChangedEvent>	Events	{ get { return this._Events; } }
+
+		internal List<ObjectsChangedEvent> _Events = new List<ObjectsChangedEvent>();
+	}
+
+	public delegate void ObjectsChangedEventHandler(ObjectHandler sender, ObjectsChangedEventArgs args);
+
+	public delegate void CanTweakObjectsChangedEventHandler(ObjectHandler sender, bool canTweakObjects);
+
+	/// <summary>
+	/// The ids of the objects disposed since the last report.
+	/// </summary>
+	internal sealed class DisposedObjectRegistry
+	{
+		internal List<UInt64> m_ids = new List<UInt64>();
+	}
+
 	public class ObjectsChangedEventSource
 	{
 		public event ObjectsChangedEventHandler Event;

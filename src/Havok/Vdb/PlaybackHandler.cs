@@ -36,6 +36,31 @@ namespace Havok.Vdb
 		public const double FifteenMpf = 1499.8650121489068;
 	}
 
+	public enum PlaybackState
+	{
+		Paused,
+		Playing
+	}
+
+	public enum PlaybackDirection
+	{
+		Forward,
+		Backward
+	}
+
+	[Flags]
+	public enum PlaybackFlags
+	{
+		Recording = 1,
+		Scrubbing = 2
+	}
+
+	public enum PlaybackSaveAction
+	{
+		Save,
+		Discard
+	}
+
 	/// <summary>
 	/// Snapshot of one playback change, holding the state, direction, flags and frame both before
 	/// (Previous) and after (Target) the change.
@@ -354,6 +379,26 @@ namespace Havok.Vdb
 			m_expensiveFrameUpdateSuspended = true;
 		}
 
+		/// <summary>
+		/// Setting asks the native playback for the frame, then runs the full update for it unless
+		/// expensive frame updates are suspended.
+		/// </summary>
+		public long CurrentFrame
+		{
+			get
+			{
+				return Module1.hkVdbPlaybackHandler_getCurrentFrame(m_playbackHandler);
+			}
+			set
+			{
+				Module1.hkVdbPlaybackHandler_setCurrentFrame(m_playbackHandler, value);
+				if (!m_expensiveFrameUpdateSuspended)
+				{
+					Module1.hkVdbPlaybackHandler_fullFrameUpdate(m_playbackHandler, value);
+				}
+			}
+		}
+
 		public void ResumeNormalFrameUpdates()
 		{
 			m_expensiveFrameUpdateSuspended = false;
@@ -398,6 +443,18 @@ namespace Havok.Vdb
 			// after the signaler has been created.
 			Module1.ReleaseReference((hkReferencedObject*)m_client);
 			Module1.ReleaseReference((hkReferencedObject*)m_playbackHandler);
+		}
+
+		/// <summary>
+		/// Deletes the signaler once; a second call finds it gone and does nothing.
+		/// </summary>
+		private void ReleaseNativeResources()
+		{
+			if (m_signaler != null)
+			{
+				Module1.DeletePlaybackSignaler(m_signaler);
+				m_signaler = null;
+			}
 		}
 
 		~PlaybackHandler()

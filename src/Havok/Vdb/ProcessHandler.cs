@@ -58,6 +58,38 @@ namespace Havok.Vdb
 			}
 		}
 
+		/// <summary>
+		/// Follows the object handler's tweak ability from the start.
+		/// </summary>
+		internal ProcessHandler(hkVdbClient* client, ObjectHandler objectHandler)
+		{
+			ProcessRegistered = new ProcessRegisteredEventSource();
+			ProcessUpdated = new ProcessUpdatedEventSource();
+			ProcessSelectionChanged = new ProcessSelectionChangedEventSource();
+			CategoryRegistered = new CategoryRegisteredEventSource();
+			CategoryUnregistered = new CategoryUnregisteredEventSource();
+			m_cliObjectHandler = objectHandler;
+			m_processHandler = Module1.cqv(client);
+			Module1.ApplyMemoryState(Module1.CaptureMemoryState());
+			m_signaler = Module1.CreateProcessSignaler((ProcessHandlerSignaler*)Module1.AllocateNative(Module1.ProcessHandlerSignalerSize), this, client);
+			// The signaler holds its own reference to the native handler.
+			Module1.ReleaseReference((hkReferencedObject*)m_processHandler);
+			m_cliObjectHandler.CanTweakObjectsChanged.Event += OnCanTweakObjectsChanged;
+		}
+
+		/// <summary>
+		/// Stops following the object handler and deletes the signaler, once.
+		/// </summary>
+		private void ReleaseNativeResources()
+		{
+			if (m_signaler != null)
+			{
+				m_cliObjectHandler.CanTweakObjectsChanged.Event -= OnCanTweakObjectsChanged;
+				Module1.DeleteProcessSignaler(m_signaler);
+				m_signaler = null;
+			}
+		}
+
 		~ProcessHandler()
 		{
 			Dispose(false);

@@ -3,6 +3,30 @@ using System;
 namespace Havok.Vdb
 {
     /// <summary>
+    /// How much of a time-consuming process's work is done.
+    /// </summary>
+    public sealed class WorkEstimate
+    {
+        internal long _WorkDone;
+        internal long _TotalWork;
+
+        public long WorkDone { get { return _WorkDone; } }
+        public long TotalWork { get { return _TotalWork; } }
+    }
+
+    public sealed class WorkEstimateUpdatedEventArgs
+    {
+        internal WorkEstimate _WorkEstimate;
+
+        /// <summary>
+        /// Gets the new estimate.
+        /// </summary>
+        public WorkEstimate WorkEstimate { get { return _WorkEstimate; } }
+    }
+
+    public delegate void WorkEstimateUpdatedEventHandler(ProgressReporter sender, WorkEstimateUpdatedEventArgs args);
+
+    /// <summary>
     /// Provides un update of the estimate of the work done on a time-consuming process.
     /// </summary>
     public class WorkEstimateUpdatedEventSource
@@ -63,7 +87,7 @@ namespace Havok.Vdb
         public float StartNotifyDelay
         {
             get { return m_startNotifyDelay; }
-            set { m_startNotifyDelay = value; }
+            set { m_startNotifyDelay = value; Module1.hkVdbProgressReporter_setStartNotifyDelay(m_progressReporter, value); }
         }
 
         /// <summary>
@@ -72,7 +96,7 @@ namespace Havok.Vdb
         public float StartNotifyCooldown
         {
             get { return m_startNotifyCooldown; }
-            set { m_startNotifyCooldown = value; }
+            set { m_startNotifyCooldown = value; Module1.hkVdbProgressReporter_setStartNotifyCooldown(m_progressReporter, value); }
         }
 
         /// <summary>
@@ -81,12 +105,36 @@ namespace Havok.Vdb
         public float NotifyFrequency
         {
             get { return m_notifyFrequency; }
-            set { m_notifyFrequency = value; }
+            set { m_notifyFrequency = value; Module1.hkVdbProgressReporter_setNotifyFrequency(m_progressReporter, value); }
+        }
+
+        /// <summary>
+        /// Listens to the client's native progress reporter through a signaler.
+        /// </summary>
+        internal ProgressReporter(hkVdbClient* client)
+        {
+            WorkEstimateUpdated = new WorkEstimateUpdatedEventSource();
+            m_progressReporter = Module1.hkVdbClient_getProgressReporter(client);
+            Module1.ApplyMemoryState(Module1.CaptureMemoryState());
+            m_signaler = (ProgressReporterSignaler*)Module1.AllocateNative(Module1.ProgressReporterSignalerSize);
+            m_signaler = Module1.ProgressReporterSignaler_new(m_signaler, this, client);
+            Module1.ReleaseReference((hkReferencedObject*)m_progressReporter);
         }
 
         void DisposeHelper()
         {
             this.__DisposeHelper();
+        }
+
+        /// <summary>
+        /// Unsubscribes and frees the signaler, once.
+        /// </summary>
+        void __DisposeHelper()
+        {
+            if (m_signaler == null)
+                return;
+            Module1.ProgressReporterSignaler_delete(m_signaler);
+            m_signaler = null;
         }
 
 

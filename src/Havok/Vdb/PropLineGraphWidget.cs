@@ -9,7 +9,7 @@ namespace Havok.Vdb
 {
 	internal partial class PropLineGraphWidget : AutoHandleWidgetBase
 	{
-		internal IList<VdbObjectWatch> m_watches = null;
+		internal IList<VdbObjectWatch> m_watches = new List<VdbObjectWatch>();
 
 		internal unsafe PropLineGraphWidget(RenderSurface surface, hkgVdbWidgetManager* manager, string name)
 			: base(surface, manager, name)
@@ -121,6 +121,40 @@ namespace Havok.Vdb
 				}
 				obj.CollectionChanged += handler;
 			}
+		}
+
+		/// <summary>
+		/// Hands the watch to the native widget, which refuses a property it already plots, and
+		/// follows the watch's title and colour from then on.
+		/// </summary>
+		internal unsafe bool AddWatch(VdbObjectWatch watch)
+		{
+			if (!Module1.hkgVdbPropLineGraphWidget_addWatch(customWidget(), watch.Id, watch.PropPath, watch.Title, Module1.WriteColorToHk(watch.Color)))
+			{
+				return false;
+			}
+			watch.PropertyChanged += OnWatchPropertyChanged;
+			// RemoveAllWatches leaves the list as it is, so a watch added again is not listed twice.
+			if (!m_watches.Contains(watch))
+			{
+				m_watches.Add(watch);
+			}
+			return true;
+		}
+
+		internal unsafe void RemoveWatch(VdbObjectWatch watch)
+		{
+			watch.PropertyChanged -= OnWatchPropertyChanged;
+			m_watches.Remove(watch);
+			Module1.hkgVdbPropLineGraphWidget_removeWatch(customWidget(), watch.Id, watch.PropPath);
+		}
+
+		/// <summary>
+		/// A new title or colour reaches the native widget by plotting the watch again.
+		/// </summary>
+		internal void OnWatchPropertyChanged(object sender, PropertyChangedEventArgs e)
+		{
+			RefreshWatch((VdbObjectWatch)sender);
 		}
 
 		internal void OnPropertyChanged(object sender, PropertyChangedEventArgs e)

@@ -3,6 +3,10 @@ using System.Collections.Generic;
 
 namespace Havok.Vdb
 {
+    public delegate void HasRenderObjectsChangedEventHandler(RenderSurface sender, bool hasRenderObjects);
+    public delegate void SelectionChangedEventHandler(RenderSurface sender, SelectionChangedEventArgs args);
+    public delegate void CameraInputDragThresholdCrossedEventHandler(RenderSurface sender);
+
     /// <summary>
     /// Event source signaled when the surface gains or loses render objects.
     /// </summary>
@@ -139,11 +143,20 @@ namespace Havok.Vdb
 
         #region Display settings
         /// <summary>
-        /// Gets the backbuffer clear color.
+        /// Gets or sets the backbuffer clear color.
         /// </summary>
         public System.Windows.Media.Color ClearColor
         {
             get { return m_clearColor; }
+            set
+            {
+                // Before initializing, the color is only kept; initializing passes it on.
+                m_clearColor = value;
+                if (m_plugin != null)
+                {
+                    Module1.hkgVdbPlugin_setClearColor(m_plugin, Module1.WriteColorToHk(value));
+                }
+            }
         }
 
         #endregion
@@ -337,7 +350,7 @@ namespace Havok.Vdb
                 // A connection whose transport is still null is allowed. Once a transport exists,
                 // the client is treated as connected and starting is refused.
                 hkVdbConnection* pConnection = Module1.hkVdbClient_getConnection(m_client, hkVdbConnectionUse.Enum.CALLING_THREAD);
-                if (pConnection != null && Module1.hkVdbConnection_getTransport(pConnection) == null)
+                if (pConnection != null && Module1.hkVdbConnection_getTransport(pConnection) != null)
                 {
                     throw new InvalidOperationException("Cannot start render loop after connecting the client");
                 }

@@ -10,7 +10,7 @@ namespace Havok.Vdb
 	/// </summary>
 	internal abstract class RenderWidgetCollectionImpl : RenderWidgetImpl, RenderWidgetCollection
 	{
-		private IList<RenderWidget> m_widgets;
+		private IList<RenderWidget> m_widgets = new List<RenderWidget>();
 
 		protected abstract RenderWidgetImpl AddWidgetInternal(params object[] @params);
 
@@ -87,6 +87,19 @@ namespace Havok.Vdb
 
 		protected virtual void RemoveWidgetInternal(RenderWidgetImpl widget)
 		{
+		}
+
+		/// <summary>
+		/// The widgets of the collection go with it.
+		/// </summary>
+		protected override void Dispose(bool disposing)
+		{
+			foreach (RenderWidget widget in m_widgets)
+			{
+				((RenderWidgetImpl)widget).Dispose();
+			}
+			m_widgets.Clear();
+			base.Dispose(disposing);
 		}
 	}
 }

@@ -46,6 +46,51 @@ namespace Havok.Vdb
 		}
 	}
 
+	/// <summary>
+	/// The setup that one end of a connection reports.
+	/// </summary>
+	public sealed class SetupInfo
+	{
+		internal int _Protocol;
+
+		internal int _SdkVersion;
+
+		internal string _PlatformString;
+
+		public int Protocol
+		{
+			get
+			{
+				return _Protocol;
+			}
+		}
+
+		public int SdkVersion
+		{
+			get
+			{
+				return _SdkVersion;
+			}
+		}
+
+		public string PlatformString
+		{
+			get
+			{
+				return _PlatformString;
+			}
+		}
+	}
+
+	/// <summary>
+	/// The server's capability bits as reported. Unknown, all bits set, marks capabilities not
+	/// reported yet, apart from zero, which reports none.
+	/// </summary>
+	public enum Capabilities
+	{
+		Unknown = -1
+	}
+
 	public sealed unsafe class ServerSettingsUpdatedEventArgs
 	{
 
@@ -268,6 +313,31 @@ namespace Havok.Vdb
 			get
 			{
 				return m_headerInfo;
+			}
+		}
+
+		internal SetupHandler(hkVdbClient* client, ObjectHandler objectHandler)
+		{
+			SetupInfoUpdated = new SetupInfoUpdatedEventSource();
+			ServerSettingsUpdated = new ServerSettingsUpdatedEventSource();
+			HeaderInfoUpdated = new HeaderInfoUpdatedEventSource();
+			m_cliObjectHandler = objectHandler;
+			m_setupHandler = Module1.hkVdbClient_getSetupHandler(client);
+			Module1.ApplyMemoryState(Module1.CaptureMemoryState());
+			m_signaler = Module1.CreateSetupSignaler((SetupHandlerSignaler*)Module1.AllocateNative(Module1.SetupHandlerSignalerSize), this, client);
+			// The signaler holds its own reference to the native handler.
+			Module1.ReleaseReference((hkReferencedObject*)m_setupHandler);
+		}
+
+		/// <summary>
+		/// Deletes the signaler once; a second call finds it gone and does nothing.
+		/// </summary>
+		private void ReleaseNativeResources()
+		{
+			if (m_signaler != null)
+			{
+				Module1.DeleteSetupSignaler(m_signaler);
+				m_signaler = null;
 			}
 		}
 

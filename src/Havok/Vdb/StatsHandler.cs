@@ -193,5 +193,37 @@ namespace Havok.Vdb
             // Native cleanup has run, so finalization is suppressed to avoid releasing twice.
             GC.SuppressFinalize(this);
         }
+
+        /// <summary>
+        /// Unsubscribes and frees the four signalers; a second call finds them null and does
+        /// nothing.
+        /// </summary>
+        private unsafe void dot()
+        {
+            Module1.DeleteStatsSignaler(m_timerStatsSignaler, TimerStatsType.Timer);
+            m_timerStatsSignaler = null;
+            Module1.DeleteStatsSignaler(m_localTimerStatsSignaler, TimerStatsType.LocalTimer);
+            m_localTimerStatsSignaler = null;
+            Module1.DeleteStatsSignaler(m_localLiveTimerStatsSignaler, TimerStatsType.LocalLiveTimer);
+            m_localLiveTimerStatsSignaler = null;
+            Module1.DeleteStatsSignaler(m_groupMemoryStatsSignaler, TimerStatsType.GroupMemory);
+            m_groupMemoryStatsSignaler = null;
+        }
+
+        /// <summary>
+        /// One storage per TimerStatsType, made on first use and then kept, so a timer's Enabled
+        /// and Color survive from one update to the next.
+        /// </summary>
+        private readonly TimerNodeStateStorage[] m_timerNodeStateStorage = new TimerNodeStateStorage[4];
+
+        internal TimerNodeStateStorage GetTimerNodeStateStorage(TimerStatsType type)
+        {
+            return m_timerNodeStateStorage[(int)type] ?? (m_timerNodeStateStorage[(int)type] = new TimerNodeStateStorage(this, type));
+        }
+
+        internal void SetProcessTimersOmitted(bool omitted)
+        {
+            m_processTimersOmitted = omitted;
+        }
     }
 }

@@ -3,6 +3,26 @@ using System;
 namespace Havok.Vdb
 {
 	/// <summary>
+	/// The severity of a text log line.
+	/// </summary>
+	public enum LogLevel
+	{
+		Error,
+		Warning,
+		Info,
+		Debug
+	}
+
+	/// <summary>
+	/// Where a text log line was written: in the connected server or in this client.
+	/// </summary>
+	public enum LogSource
+	{
+		Server,
+		Client
+	}
+
+	/// <summary>
 	/// One received text log line, tagged with the process, category, level and source it came
 	/// from.
 	/// </summary>
@@ -167,6 +187,23 @@ namespace Havok.Vdb
 			// Needs a running WPF Application, because Current is dereferenced here. The
 			// subscription also keeps this handler reachable until the application exits.
 			System.Windows.Application.Current.Exit += new System.Windows.ExitEventHandler(OnApplicationExit);
+		}
+
+		/// <summary>
+		/// Unsubscribes and frees the signaler, once.
+		/// </summary>
+		private void ReleaseNativeResources()
+		{
+			if (m_signaler != null)
+			{
+				Module1.TextHandlerSignaler_delete(m_signaler);
+				m_signaler = null;
+			}
+		}
+
+		private void OnApplicationExit(object sender, System.Windows.ExitEventArgs e)
+		{
+			ReleaseNativeResources();
 		}
 
 		~TextHandler()

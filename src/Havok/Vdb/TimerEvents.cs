@@ -1,5 +1,20 @@
 namespace Havok.Vdb
 {
+    public delegate void TimerStatsUpdatedEventHandler(StatsHandler sender, TimerStatsUpdatedEventArgs args);
+
+    public delegate void FrameStatsUpdatedEventHandler(StatsHandler sender, FrameStatsUpdatedEventArgs args);
+
+    /// <summary>
+    /// The four timer sources of a StatsHandler; each keeps its own timer node state.
+    /// </summary>
+    internal enum TimerStatsType
+    {
+        Timer,
+        LocalTimer,
+        LocalLiveTimer,
+        GroupMemory
+    }
+
     /// <summary>
     /// Explicit add and remove over a single multicast delegate, so raise_Event can be called from
     /// outside the class, which a field-like event would not allow.

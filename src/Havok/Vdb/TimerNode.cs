@@ -142,5 +142,97 @@ namespace Havok.Vdb
 		protected IList<ITimerNode> _Children;
 
 		protected IList<ITimerNode.NodeThreadData> _ThreadData;
+
+		protected const char PathSeparator = '/';
+
+		public virtual string Name => m_node != null ? new string(m_node->m_name) : null;
+
+		/// <summary>
+		/// Built on first read, one node per native child, each holding a reference to the tree.
+		/// </summary>
+		public virtual IList<ITimerNode> Children
+		{
+			get
+			{
+				if (_Children == null)
+				{
+					var children = new List<ITimerNode>();
+					for (int i = 0; m_node != null && i < m_node->m_numChildren; i++)
+					{
+						children.Add(new TimerNode(m_stateStorage, Module1.AddReference(m_tree), m_node->m_children[i]));
+					}
+					_Children = children.AsReadOnly();
+				}
+				return _Children;
+			}
+		}
+
+		public virtual IList<ITimerNode.NodeThreadData> ThreadData
+		{
+			get
+			{
+				if (_ThreadData == null)
+				{
+					var threadData = new List<ITimerNode.NodeThreadData>();
+					for (int i = 0; m_node != null && i < m_node->m_numThreads; i++)
+					{
+						hkMonitorStreamAnalyzer.ThreadValue* thread = m_node->m_threads + i;
+						threadData.Add(new ITimerNode.NodeThreadData { Value = thread->m_value, Count = thread->m_count, Allocated = thread->m_allocated });
+					}
+					_ThreadData = threadData.AsReadOnly();
+				}
+				return _ThreadData;
+			}
+		}
+
+		/// <summary>
+		/// Walks the names of a relative path down the children; null when one is missing.
+		/// </summary>
+		public virtual ITimerNode FindChild(string pathToNode)
+		{
+			ITimerNode node = this;
+			foreach (string name in pathToNode.Split(new[] { PathSeparator }, StringSplitOptions.RemoveEmptyEntries))
+			{
+				node = node.Children.FirstOrDefault(child => child.Name == name);
+				if (node == null)
+				{
+					return null;
+				}
+			}
+			return node;
+		}
+
+		/// <summary>
+		/// The names from the root down to the node, each followed by the separator.
+		/// </summary>
+		protected static string ConstructPath(hkMonitorStreamAnalyzer.Node* node)
+		{
+			string path = "";
+			for (; node != null; node = node->m_parent)
+			{
+				path = new string(node->m_name) + PathSeparator + path;
+			}
+			return path;
+		}
+	}
+
+	/// <summary>
+	/// A timer with no native data: it holds a path and the state stored for that path, so its
+	/// Enabled and Color can be set before the timer arrives. Its totals are zero, it has no
+	/// children.
+	/// </summary>
+	internal class TimerNodeProxy : TimerNode
+	{
+		private readonly string m_path;
+
+		public TimerNodeProxy(TimerNodeStateStorage stateStorage, string path) : base(stateStorage)
+		{
+			m_path = path;
+			m_state = stateStorage.GetOrCreateTimerState(this);
+		}
+
+		public override string Path => m_path;
+
+		public override string Name => m_path.Split(new[] { PathSeparator }, StringSplitOptions.RemoveEmptyEntries).LastOrDefault();
 	}
 }

@@ -14,6 +14,15 @@ namespace Havok.Vdb
 			this._Color = c;
 		}
 
+		/// <summary>
+		/// Watches the property at propPath of the object.
+		/// </summary>
+		public VdbObjectWatch(VdbObject vdbObject, String propPath)
+			: this(vdbObject)
+		{
+			this._PropPath = propPath;
+		}
+
 		#region Public Imports
 		/// <summary>
 		/// A watch with no object reports id 0.
@@ -23,7 +32,27 @@ namespace Havok.Vdb
 		/// <summary>
 		/// Without a set title this composes "id:path", for example "42:Position".
 		/// </summary>
-		public String Title { get { return this._Title ?? string.Format("{0}:{1}", Id, _PropPath); } }
+		public String Title {
+			get { return this._Title ?? string.Format("{0}:{1}", Id, _PropPath); }
+			set
+			{
+				// Same rule as Color: a handler that throws puts the old title back. Null goes back to
+				// the composed title.
+				if (_Title != value)
+				{
+					string original = this._Title;
+					try
+					{
+						this._Title = value;
+						raise_PropertyChanged(this, new PropertyChangedEventArgs("Title"));
+					}
+					catch (Exception)
+					{
+						this._Title = original;
+					}
+				}
+			}
+		}
 		public Color Color {
 			get { return this._Color; }
 			set

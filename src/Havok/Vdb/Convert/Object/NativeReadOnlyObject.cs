@@ -11,6 +11,11 @@ namespace Havok.Vdb.Convert.Object
 		private NativeReadOnlyObjectPropertySet m_nativePropSet;
 		private NativeReadOnlyObjectPropertySet m_nativeRawPropSet;
 
+		public NativeReadOnlyObject(hkReflect.RecordVar* hkobject)
+		{
+			Resurrect(hkobject);
+		}
+
 		// IReadOnlyObject
 		#region Implementation of IReadOnlyObject
 		public virtual long Ptr { get { return Module1.GetObjectPtr((hkReflect.Var*)m_nativePropSet.m_hkobject); } }

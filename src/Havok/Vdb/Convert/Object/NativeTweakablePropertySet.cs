@@ -17,6 +17,21 @@ namespace Havok.Vdb.Convert.Object
 		/// </summary>
 		internal IDictionary<String, IProperty>		m_properties;
 
+		/// <summary>
+		/// One writable property per value; setting one makes the owner tweak it.
+		/// </summary>
+		internal NativeTweakablePropertySet(NativeTweakableObject owner, IReadOnlyDictionary<String, IProperty> values)
+		{
+			m_owner = owner;
+			m_properties = new Dictionary<String, IProperty>();
+			foreach (var pair in values)
+			{
+				var property = new WritableProperty(pair.Key, pair.Value.Value);
+				property.PropertyChanged += owner.OnPropertyChanged;
+				m_properties.Add(pair.Key, property);
+			}
+		}
+
 		// IEnumerable<KeyValuePair<String, IProperty>>
 		#region Implementation of IEnumerable
 		public virtual IEnumerator<KeyValuePair<string, IProperty>> GetEnumerator() { return m_properties.GetEnumerator(); }

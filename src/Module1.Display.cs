@@ -1,0 +1,69 @@
+using Havok.Vdb;
+using System;
+using System.Runtime.InteropServices;
+
+/// <summary>
+/// Native counterpart of DisplayHandler (104 bytes). The first 8 bytes hold a GCHandle to a
+/// WeakReference to the handler, the next 8 the native display handler it listens to, on which
+/// it holds a reference.
+/// </summary>
+internal struct DisplayHandlerSignaler
+{
+}
+
+internal unsafe partial class Module1
+{
+    internal static DisplayHandlerSignaler* bsk(DisplayHandlerSignaler* e, DisplayHandler owner, hkVdbClient* client)
+    {
+        var h = cqw(client);
+        *((long*)e) = (long)GCHandle.ToIntPtr(GCHandle.Alloc(new WeakReference(owner)));
+        *((hkVdbDisplayHandler**)e + 1) = h;
+        hkVdbDisplayHandler_displayOptionsSet(h).Subscribe(e, (s, options) => RaiseDisplayOptionsSet((DisplayHandlerSignaler*)s, options));
+        hkVdbDisplayHandler_cameraAdded(h).Subscribe(e, (s, camera) => GetDisplayHandler((DisplayHandlerSignaler*)s).OnCameraAdded(CreateCameraEventArgs(camera)));
+        hkVdbDisplayHandler_cameraRemoved(h).Subscribe(e, (s, camera) => GetDisplayHandler((DisplayHandlerSignaler*)s).OnCameraRemoved(CreateCameraEventArgs(camera)));
+        return e;
+    }
+
+    /// <summary>
+    /// Unsubscribes, drops the reference on the native handler and frees the handle and the block.
+    /// </summary>
+    internal static void DisplayHandlerSignaler_delete(DisplayHandlerSignaler* e)
+    {
+        var h = *((hkVdbDisplayHandler**)e + 1);
+        hkVdbDisplayHandler_displayOptionsSet(h).Unsubscribe(e);
+        hkVdbDisplayHandler_cameraAdded(h).Unsubscribe(e);
+        hkVdbDisplayHandler_cameraRemoved(h).Unsubscribe(e);
+        ReleaseReference((hkReferencedObject*)h);
+        FreeGcHandle((WeakRoot*)e);
+        FreeNative(e, 104ul);
+    }
+
+    /// <summary>
+    /// Same null-target risk as the client raisers: a collected handler throws here.
+    /// </summary>
+    internal static DisplayHandler GetDisplayHandler(DisplayHandlerSignaler* e) => GetHandleTarget((WeakRoot*)e).Target as DisplayHandler;
+
+    internal static void RaiseDisplayOptionsSet(DisplayHandlerSignaler* e, hkVdbDisplayOptions* options)
+    {
+        var args = new DisplayOptionsSetEventArgs();
+        args._DisplayOptions = bsi(options);
+        GetDisplayHandler(e).OnDisplayOptionsSet(args);
+    }
+
+    internal static DisplayOptions bsi(hkVdbDisplayOptions* options)
+    {
+        var o = new DisplayOptions();
+        o._Up = ReadVectorFromHkStorage(&options->m_up);
+        return o;
+    }
+
+    internal static CameraEventArgs CreateCameraEventArgs(hkDisplayCamera* camera)
+    {
+        var args = new CameraEventArgs();
+        args._Name = new string(camera->m_name);
+        args._Culling = camera->m_culling;
+        args._Projection = camera->m_projection;
+        args._Handedness = camera->m_handedness;
+        return args;
+    }
+}
