@@ -1,7 +1,5 @@
 using Havok.Vdb;
-using System;
 using System.Net;
-using System.Runtime.InteropServices;
 
 /// <summary>
 /// Native counterpart of Client. The first 8 bytes hold a GCHandle to a WeakReference to the
@@ -17,8 +15,7 @@ internal unsafe partial class Module1
 
     internal static ClientSignaler* ClientSignaler_new(ClientSignaler* e, Client owner, hkVdbClient* client)
     {
-        *((long*)e) = (long)GCHandle.ToIntPtr(GCHandle.Alloc(new WeakReference(owner)));
-        *((hkVdbClient**)e + 1) = client;
+        InitCmdSignaler(e, owner, client);
         hkVdbClient_connecting(client).Subscribe(e, (s, c, use, connection, result) => RaiseClientConnecting((ClientSignaler*)s, c, use, connection, result));
         hkVdbClient_connected(client).Subscribe(e, (s, c, use, connection) => RaiseClientConnected((ClientSignaler*)s, c, use, connection));
         hkVdbClient_disconnecting(client).Subscribe(e, (s, c, use, connection, result) => RaiseClientDisconnecting((ClientSignaler*)s, c, use, connection, result));

@@ -2,7 +2,6 @@ using Havok.Vdb;
 using System;
 using System.Linq;
 using System.Runtime.InteropServices;
-using System.Text;
 using ExecutedPathInfo = Havok.Vdb.CustomPatchReportCmdReceivedArgs.ExecutedPathInfo;
 using PatchedFileInfo = Havok.Vdb.CustomPatchReportCmdReceivedArgs.PatchedFileInfo;
 using PatchInfo = Havok.Vdb.CustomPatchReportCmdReceivedArgs.PatchInfo;
@@ -45,19 +44,6 @@ internal unsafe partial class Module1
         ReleaseReference(CmdHandler<hkReferencedObject>(e));
         FreeGcHandle((WeakRoot*)e);
         FreeNative(e, size);
-    }
-
-    /// <summary>
-    /// A null-terminated UTF-8 string; null stays null.
-    /// </summary>
-    private static string ReadCmdString(sbyte* p)
-    {
-        if (p == null)
-            return null;
-        var length = 0;
-        while (p[length] != 0)
-            length = length + 1;
-        return new string(p, 0, length, Encoding.UTF8);
     }
 
     #region Custom
@@ -109,15 +95,15 @@ internal unsafe partial class Module1
             var p = report->m_patches + i;
             var files = new PatchedFileInfo[p->m_numFiles];
             for (var j = 0; j < files.Length; j++)
-                files[j] = new PatchedFileInfo { Address = p->m_files[j].m_address, File = ReadCmdString(p->m_files[j].m_file) };
-            args._PatchInfos[i] = new PatchInfo { Address = p->m_address, Identifier = ReadCmdString(p->m_identifier), Description = ReadCmdString(p->m_description),
+                files[j] = new PatchedFileInfo { Address = p->m_files[j].m_address, File = ReadUtf8String(p->m_files[j].m_file) };
+            args._PatchInfos[i] = new PatchInfo { Address = p->m_address, Identifier = ReadUtf8String(p->m_identifier), Description = ReadUtf8String(p->m_description),
                 _Tags = ReadStringArray(p->m_tags).ToArray(), _PatchedFileInfos = files };
         }
         args._ExecutedPathInfos = new ExecutedPathInfo[report->m_numPaths];
         for (var i = 0; i < args._ExecutedPathInfos.Length; i++)
         {
             var x = report->m_paths + i;
-            args._ExecutedPathInfos[i] = new ExecutedPathInfo { PatchedFileInfoAddress = x->m_patchedFileAddress, Line = x->m_line, Function = ReadCmdString(x->m_function) };
+            args._ExecutedPathInfos[i] = new ExecutedPathInfo { PatchedFileInfoAddress = x->m_patchedFileAddress, Line = x->m_line, Function = ReadUtf8String(x->m_function) };
         }
         return args;
     }
@@ -140,7 +126,7 @@ internal unsafe partial class Module1
 
     internal static FileCmdReceivedArgs CreateFileCmdArgs(int processId, sbyte* typeName, StringArrayView* extensions, void* data, int size)
     {
-        return new FileCmdReceivedArgs { _ProcessId = processId, _TypeName = ReadCmdString(typeName), _Extensions = ReadStringArray(extensions), _MemoryStream = CreateNativeStream(data, size) };
+        return new FileCmdReceivedArgs { _ProcessId = processId, _TypeName = ReadUtf8String(typeName), _Extensions = ReadStringArray(extensions), _MemoryStream = CreateNativeStream(data, size) };
     }
     #endregion
 
@@ -161,7 +147,7 @@ internal unsafe partial class Module1
     internal static TextCmdReceivedArgs CreateTextCmdArgs(hkVdbTextCmd* cmd)
     {
         return new TextCmdReceivedArgs { _Id = cmd->m_id, _ProcessId = cmd->m_processId, _CategoryId = cmd->m_categoryId, _IsServerEnabled = cmd->m_isServerEnabled,
-            _Level = (LogLevel)cmd->m_level, _Text = ReadCmdString(cmd->m_text), _Source = (LogSource)cmd->m_source };
+            _Level = (LogLevel)cmd->m_level, _Text = ReadUtf8String(cmd->m_text), _Source = (LogSource)cmd->m_source };
     }
     #endregion
 

@@ -89,7 +89,7 @@ internal unsafe partial class Module1
         switch (cmd->m_kind)
         {
             case hkVdbProcessCmd.Kind.Registered:
-                h.OnProcessRegistered(new ProcessRegisteredEventArgs { _ProcessId = cmd->m_processId, _Name = ReadCmdString(cmd->m_name), _Options = NativeObjectRecycler.Create(cmd->m_options) });
+                h.OnProcessRegistered(new ProcessRegisteredEventArgs { _ProcessId = cmd->m_processId, _Name = ReadUtf8String(cmd->m_name), _Options = NativeObjectRecycler.Create(cmd->m_options) });
                 break;
             case hkVdbProcessCmd.Kind.Updated:
                 h.OnProcessUpdated(new ProcessUpdatedEventArgs { _ProcessId = cmd->m_processId, _Options = NativeObjectRecycler.Create(cmd->m_options) });
@@ -98,7 +98,7 @@ internal unsafe partial class Module1
                 h.OnProcessSelectionChanged(new ProcessSelectionChangedEventArgs { _ProcessId = cmd->m_processId, _Selected = cmd->m_selected });
                 break;
             case hkVdbProcessCmd.Kind.CategoryRegistered:
-                h.OnCategoryRegistered(new CategoryRegisteredEventArgs { _ProcessId = cmd->m_processId, _CategoryId = cmd->m_categoryId, _Name = ReadCmdString(cmd->m_name) });
+                h.OnCategoryRegistered(new CategoryRegisteredEventArgs { _ProcessId = cmd->m_processId, _CategoryId = cmd->m_categoryId, _Name = ReadUtf8String(cmd->m_name) });
                 break;
             case hkVdbProcessCmd.Kind.CategoryUnregistered:
                 h.OnCategoryUnregistered(new CategoryUnregisteredEventArgs { _ProcessId = cmd->m_processId, _CategoryId = cmd->m_categoryId });
@@ -147,7 +147,7 @@ internal unsafe partial class Module1
 
     internal static SetupInfo CreateSetupInfo(hkVdbSetupInfo* info)
     {
-        return new SetupInfo { _Protocol = info->m_protocol, _SdkVersion = info->m_sdkVersion, _PlatformString = ReadCmdString(info->m_platform) };
+        return new SetupInfo { _Protocol = info->m_protocol, _SdkVersion = info->m_sdkVersion, _PlatformString = ReadUtf8String(info->m_platform) };
     }
     #endregion
 

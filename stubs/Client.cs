@@ -61,7 +61,6 @@ internal sealed partial class hkVdbClientStandIn : hkStandIn
     internal readonly hkStandInSignal<hkVdbConnectingSlot> m_disconnecting = new hkStandInSignal<hkVdbConnectingSlot>();
     internal readonly hkStandInSignal<hkVdbConnectedSlot> m_disconnected = new hkStandInSignal<hkVdbConnectedSlot>();
     internal int m_discoveryPort = -1;
-    internal int m_discoveryIntervalMs;
     internal readonly List<IntPtr> m_servers = new List<IntPtr>();
 }
 
@@ -167,7 +166,6 @@ internal unsafe partial class Module1
     {
         var c = ClientStandIn(client);
         c.m_discoveryPort = port;
-        c.m_discoveryIntervalMs = intervalMs;
         c.m_servers.Clear();
     }
 

@@ -82,7 +82,7 @@ internal sealed partial class hkVdbClientStandIn
 
 internal sealed partial class hkgVdbPluginStandIn
 {
-    internal IntPtr m_window, m_client, m_widgetManager, m_cmdSignals, m_displayWorld;
+    internal IntPtr m_window, m_widgetManager, m_cmdSignals, m_displayWorld;
     internal readonly HashSet<ulong> m_renderObjects = new HashSet<ulong>();
     internal readonly Dictionary<hkgVdbObjectSet, HashSet<ulong>> m_sets = new Dictionary<hkgVdbObjectSet, HashSet<ulong>>
     {
@@ -212,7 +212,6 @@ internal unsafe partial class Module1
         var p = new hkgVdbPluginStandIn
         {
             m_window = (IntPtr)window,
-            m_client = (IntPtr)client,
             m_widgetManager = (IntPtr)hkgVdbWidgetManager_new(),
             m_cmdSignals = (IntPtr)NewCmdSignals(),
             m_displayWorld = (IntPtr)NewStandIn<hkgDisplayWorld>(new hkStandIn()),

@@ -30,7 +30,7 @@ public unsafe class ClientTests
     }
 
     [Fact]
-    public void ConnectingToAFileRaisesEachEventOnceWithItsPath()
+    public void ConnectingToAFileRaisesEachEventOnceWithItsPathAndAMissingFileNone()
     {
         var native = Module1.hkVdbClient_new(null, null);
         var client = ClientOn(native);
@@ -40,9 +40,10 @@ public unsafe class ClientTests
         client.Disconnected.Event += (c, info) => seen.Add("disconnected " + info.ConnectionType);
         var path = Path.GetTempFileName();
 
-        Assert.True(Module1.hkVdbClient_connectToFile(native, path));
+        Assert.Throws<FileNotFoundException>(() => client.ConnectToFile(path + ".missing"));
+        client.ConnectToFile(path);
         Assert.Equal(ConnectionType.File, client.ConnectedSource);
-        Module1.hkVdbClient_disconnect(native);
+        client.Disconnect();
 
         Assert.Equal(new[] { "connecting File " + path, "connected File " + path, "disconnected File" }, seen);
         Assert.Equal(ConnectionType.None, client.ConnectedSource);
@@ -56,7 +57,7 @@ public unsafe class ClientTests
         ConnectionInfo connected = null;
         client.Connected.Event += (c, info) => connected = info;
 
-        Module1.hkVdbClient_connectToNetwork(native, "devkit", 25001);
+        client.ConnectToNetwork("devkit", 25001);
 
         Assert.Equal(ConnectionType.Network, client.ConnectedSource);
         Assert.Equal(ConnectionType.Network, connected.ConnectionType);
@@ -84,12 +85,12 @@ public unsafe class ClientTests
     public void DiscoveredServersAreBuiltFromTheRecordsHeardOnTheDiscoveryPort()
     {
         var native = Module1.hkVdbClient_new(null, null);
-        Module1.hkVdbClient_enableServerDiscovery(native, 15001, 1000);
+        var client = ClientOn(native);
+        client.EnableServerDiscovery(15001);
         hkVdbFeed.ServerAdvertised(native, 15001, "Game", "Level 1", IPAddress.Parse("10.1.2.3"), 25001, 7, 5, 20240, "x64", "msvc", 8, true);
         hkVdbFeed.ServerAdvertised(native, 15002, "Other", "", IPAddress.Any, 25002, 7, 5, 20240, "x64", "msvc", 8, true);
 
-        Assert.Equal(1, Module1.hkVdbClient_getNumDiscoveredServers(native));
-        var server = Module1.CreateServerInfo(Module1.hkVdbClient_getDiscoveredServer(native, 0));
+        var server = Assert.Single(client.DiscoveredServers);
 
         Assert.Equal("Game (10.1.2.3:25001)", server.ToString());
         Assert.Equal("Level 1", server.Description);

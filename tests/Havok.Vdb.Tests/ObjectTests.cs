@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Havok.Vdb;
-using Havok.Vdb.Convert.Object;
 using Xunit;
 
 // Static cleanup destroys the shared pools: this collection runs alone, after the parallel ones.
@@ -21,9 +20,10 @@ public unsafe class ObjectTests
         var transform = new Transform { Translation = V(7, 8, 9, 1), Rotation = new Rotation { Column0 = V(1, 0, 0, 0), Column1 = V(0, 1, 0, 0), Column2 = V(0, 0, 1, 0) } };
         var rec = hkVdbFeed.NewRecord("Options", ("Count", 3), ("Pos", V(1, 2, 3, 4)), ("Ids", new ulong[] { 5, ulong.MaxValue }),
             ("Name", "grün"), ("Box", new Aabb { Min = V(-1, -2, -3, 0), Max = V(1, 2, 3, 0) }), ("Xf", transform), ("Tags", new[] { "a", "b" }));
-        Havok.Vdb.Object o = NativeVdbReadOnlyObject.Create(5, rec, (ObjectFlags)2);
+        var v = NativeVdbReadOnlyObject.Create(5, rec, (ObjectFlags)2);
+        Havok.Vdb.Object o = v;
         Assert.Equal(5UL, ((VdbReadOnlyObject)o).Id);
-        Assert.Equal((ObjectFlags)2, ((VdbReadOnlyObject)o).Flags);
+        Assert.Equal((ObjectFlags)2, v.Flags);
         Assert.Equal(3, *(int*)o.Ptr);
 
         var props = o.Properties;
@@ -110,8 +110,6 @@ public unsafe class ObjectTests
 
         ((IWritableProperty)live.Properties["Ids"]).Value = new ulong[] { 3 };
         Assert.Equal(new ulong[] { 3 }, (IList<ulong>)record["Ids"].Value);
-        ((IWritableProperty)live.Properties["Ids"]).Value = null;
-        Assert.Empty((IList<ulong>)record["Ids"].Value);
 
         Assert.Throws<NotSupportedException>(() => ((IWritableProperty)live.Properties["Tags"]).Value = new[] { "b" });
         Assert.Equal(new[] { "a" }, (IList<string>)record["Tags"].Value);

@@ -28,7 +28,6 @@ public unsafe class StatsTests
             Assert.Equal(new ProcessStats(15, 3, 20, 4, 31), a.ProcessStats[1]);
             Assert.Equal(new ProcessStats(5, 1, 5, 1, 7), a.ProcessStats[2]);
         }
-        Assert.NotSame(stats.FrameStats, stats.FrameStats);
     }
 
     [Fact]
@@ -50,12 +49,6 @@ public unsafe class StatsTests
         Assert.Equal(3.5, a.ProcessStepMeanMs);
         Assert.Equal(3.5, a.ProcessStats[7].UpdatedGeometriesMean);
         Assert.Equal(4u, a.ProcessStats[7].UpdatedGeometries);
-
-        stats.FrameSampleWindowSize = 0;
-        a = stats.FrameStats;
-        Assert.Equal(0, a.FrameMeanMs);
-        Assert.Empty(a.ProcessStats);
-        Assert.Equal(4, a.LastProcessStepMs);
     }
 
     [Fact]

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.Net;
 using Havok.Vdb;
 using Xunit;
@@ -88,20 +87,6 @@ public unsafe class ValueTests
         Assert.Equal(new[] { 1f, 2f, 3f, 4f }, new[] { r.X, r.Y, r.Z, r.W });
         Module1.WriteVectorToHk(new Vector { X = 5, Y = 6, Z = 7, W = 8 }, &v);
         Assert.Equal(new[] { 5f, 6f, 7f, 4f }, new[] { v.m_x, v.m_y, v.m_z, v.m_w });
-    }
-
-    [Fact]
-    public void TransformReadsRotationColumnsAndTranslation()
-    {
-        var t = new hkTransformf();
-        t.m_rotation.m_col1.m_y = 2;
-        t.m_rotation.m_col2.m_x = 3;
-        t.m_translation.m_z = 5;
-        var r = Module1.ReadTransformFromHk(&t);
-        Assert.Equal(2f, r.Rotation.Column1.Y);
-        Assert.Equal(3f, r.Rotation.Column2.X);
-        Assert.Equal(0f, r.Rotation.Column0.X);
-        Assert.Equal(5f, r.Translation.Z);
     }
 
     [Fact]

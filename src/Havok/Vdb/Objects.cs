@@ -64,7 +64,6 @@ namespace Havok.Vdb
 
 	public interface VdbReadOnlyObject : VdbObject
 	{
-		ObjectFlags Flags { get; }
 	}
 
 	internal interface VdbLiveObject : VdbObject
@@ -82,7 +81,7 @@ namespace Havok.Vdb
 	}
 
 	[System.Flags]
-	public enum ObjectFlags
+	internal enum ObjectFlags
 	{
 		None = 0
 	}
