@@ -16,8 +16,7 @@ internal unsafe partial class Module1
     internal static DisplayHandlerSignaler* bsk(DisplayHandlerSignaler* e, DisplayHandler owner, hkVdbClient* client)
     {
         var h = cqw(client);
-        *((long*)e) = (long)GCHandle.ToIntPtr(GCHandle.Alloc(new WeakReference(owner)));
-        *((hkVdbDisplayHandler**)e + 1) = h;
+        InitCmdSignaler(e, owner, h);
         hkVdbDisplayHandler_displayOptionsSet(h).Subscribe(e, (s, options) => RaiseDisplayOptionsSet((DisplayHandlerSignaler*)s, options));
         hkVdbDisplayHandler_cameraAdded(h).Subscribe(e, (s, camera) => GetDisplayHandler((DisplayHandlerSignaler*)s).OnCameraAdded(CreateCameraEventArgs(camera)));
         hkVdbDisplayHandler_cameraRemoved(h).Subscribe(e, (s, camera) => GetDisplayHandler((DisplayHandlerSignaler*)s).OnCameraRemoved(CreateCameraEventArgs(camera)));

@@ -107,8 +107,7 @@ internal unsafe partial class Module1
 
     internal static RenderSurfaceSignaler* RenderSurfaceSignaler_new(RenderSurfaceSignaler* e, RenderSurface owner, hkgVdbPlugin* plugin)
     {
-        *((long*)e) = (long)GCHandle.ToIntPtr(GCHandle.Alloc(new WeakReference(owner)));
-        *((hkgVdbPlugin**)e + 1) = plugin;
+        InitCmdSignaler(e, owner, plugin);
         hkgVdbPlugin_selectionChanged(plugin).Subscribe(e, (s, p, addedToSelected, removedFromSelected, addedToHighlighted, removedFromHighlighted)
             => RaiseSelectionChanged((RenderSurfaceSignaler*)s, p, addedToSelected, removedFromSelected, addedToHighlighted, removedFromHighlighted));
         return e;

@@ -1,7 +1,6 @@
 using Havok.Vdb;
 using Havok.Vdb.Convert.Array;
 using System.Collections.Generic;
-using System.Text;
 
 internal unsafe partial class Module1
 {
@@ -28,11 +27,7 @@ internal unsafe partial class Module1
         if (0 < GetStringViewSize(hkarray)) 
             do
             {
-                var p = *StringViewAt(hkarray, i);
-                var length = 0;
-                while (p[length] != 0)
-                    length = length + 1;
-                h.Add(new string(p, 0, length, Encoding.UTF8));
+                h.Add(ReadUtf8String(*StringViewAt(hkarray, i)));
                 i = i + 1;
             } while (i < GetStringViewSize(hkarray));
         return h;
