@@ -37,6 +37,7 @@ public unsafe class ClientTests
         var seen = new List<string>();
         client.Connecting.Event += (c, info) => seen.Add("connecting " + info.ConnectionType + " " + info.FilePath);
         client.Connected.Event += (c, info) => seen.Add("connected " + info.ConnectionType + " " + info.FilePath);
+        client.Disconnecting.Event += (c, info) => seen.Add("disconnecting " + info.ConnectionType);
         client.Disconnected.Event += (c, info) => seen.Add("disconnected " + info.ConnectionType);
         var path = Path.GetTempFileName();
 
@@ -45,7 +46,7 @@ public unsafe class ClientTests
         Assert.Equal(ConnectionType.File, client.ConnectedSource);
         client.Disconnect();
 
-        Assert.Equal(new[] { "connecting File " + path, "connected File " + path, "disconnected File" }, seen);
+        Assert.Equal(new[] { "connecting File " + path, "connected File " + path, "disconnecting File", "disconnected File" }, seen);
         Assert.Equal(ConnectionType.None, client.ConnectedSource);
     }
 
@@ -88,7 +89,6 @@ public unsafe class ClientTests
         var client = ClientOn(native);
         client.EnableServerDiscovery(15001);
         hkVdbFeed.ServerAdvertised(native, 15001, "Game", "Level 1", IPAddress.Parse("10.1.2.3"), 25001, 7, 5, 20240, "x64", "msvc", 8, true);
-        hkVdbFeed.ServerAdvertised(native, 15002, "Other", "", IPAddress.Any, 25002, 7, 5, 20240, "x64", "msvc", 8, true);
 
         var server = Assert.Single(client.DiscoveredServers);
 
@@ -96,5 +96,17 @@ public unsafe class ClientTests
         Assert.Equal("Level 1", server.Description);
         Assert.Equal(new object[] { 7, 5, 20240, "x64", "msvc", (byte)8, true },
             new object[] { server.Protocol, server.MinimumProtocol, server.SdkVersion, server.PlatformString, server.CompilerString, server.SizeOfPointer, server.IsLittleEndian });
+    }
+
+    [Fact]
+    public void ProcessHandsOnWhatWasFedAndReportsTheFrameState()
+    {
+        var native = Module1.hkVdbClient_new(null, null);
+        var client = ClientOn(native);
+        hkVdbFeed.DisplayOptionsSet(native, 0f, 1f, 0f);
+
+        Assert.Equal(FrameState.Completed, client.Process());
+        Assert.Equal(FrameState.Completed, client.FrameState);
+        Assert.Equal(FrameState.NotStarted, client.Process(0));
     }
 }

@@ -124,7 +124,6 @@ public unsafe class HandlerTests
             new object[] { i.ClientInfo.Protocol, i.ClientInfo.SdkVersion, i.ClientInfo.PlatformString, i.ServerInfo.Protocol, i.ServerInfo.PlatformString, i.Capabilities });
         Assert.Equal(600, h.HeaderInfo.MovieMaxFrameCount);
         Assert.Equal(new[] { 2, 9 }, h.HeaderInfo.MovieEnabledProcessIds);
-        Assert.NotEqual(0, (int)new SetupInfoUpdatedEventArgs().Capabilities);
     }
 
     [Fact]

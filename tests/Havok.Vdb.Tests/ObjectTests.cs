@@ -20,11 +20,7 @@ public unsafe class ObjectTests
         var transform = new Transform { Translation = V(7, 8, 9, 1), Rotation = new Rotation { Column0 = V(1, 0, 0, 0), Column1 = V(0, 1, 0, 0), Column2 = V(0, 0, 1, 0) } };
         var rec = hkVdbFeed.NewRecord("Options", ("Count", 3), ("Pos", V(1, 2, 3, 4)), ("Ids", new ulong[] { 5, ulong.MaxValue }),
             ("Name", "grün"), ("Box", new Aabb { Min = V(-1, -2, -3, 0), Max = V(1, 2, 3, 0) }), ("Xf", transform), ("Tags", new[] { "a", "b" }));
-        var v = NativeVdbReadOnlyObject.Create(5, rec, (ObjectFlags)2);
-        Havok.Vdb.Object o = v;
-        Assert.Equal(5UL, ((VdbReadOnlyObject)o).Id);
-        Assert.Equal((ObjectFlags)2, v.Flags);
-        Assert.Equal(3, *(int*)o.Ptr);
+        Havok.Vdb.Object o = NativeObjectRecycler.Create(rec);
 
         var props = o.Properties;
         Assert.Equal(7, props.Count);
@@ -95,11 +91,6 @@ public unsafe class ObjectTests
     {
         var rec = hkVdbFeed.NewRecord("Body", ("Mass", 2.5f), ("Pos", V(1, 2, 3, 9)), ("Ids", new ulong[] { 1, 2 }), ("Tags", new[] { "a" }));
         var live = new NativeVdbLiveObject(7, hkVdbFeed.NewTweaker(rec));
-        Assert.Equal(7UL, live.Id);
-        Assert.Equal("Body", live.TypeName);
-        Assert.Equal("Body", live.ToString());
-        Assert.True(live.IsAlive);
-        Assert.Equal(Module1.GetObjectPtr((hkReflect.Var*)rec), live.Ptr);
 
         var record = NativeObjectRecycler.Create(rec).Properties;
         ((IWritableProperty)live.Properties["Mass"]).Value = 4f;

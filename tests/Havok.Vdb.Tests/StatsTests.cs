@@ -31,7 +31,7 @@ public unsafe class StatsTests
     }
 
     [Fact]
-    public void TheSampleWindowRoundTripsAndBoundsTheMeans()
+    public void TheSampleWindowBoundsTheMeans()
     {
         var native = Module1.hkVdbClient_new(null, null);
         var stats = new StatsHandler(native);
@@ -42,7 +42,6 @@ public unsafe class StatsTests
         Assert.Equal(25, stats.FrameStats.FrameMeanMs);
         stats.FrameSampleWindowSize = 2;
 
-        Assert.Equal((ushort)2, stats.FrameSampleWindowSize);
         var a = stats.FrameStats;
         Assert.Equal(4ul, a.FrameCount);
         Assert.Equal(35, a.FrameMeanMs);

@@ -5,7 +5,7 @@ namespace Havok.Vdb.Convert.Stream.Reader
 {
     /// <summary>
     /// A read-only, seekable stream over a block allocated with hkMalloc. The stream owns the
-    /// block and frees it with hkFreeEx when disposed or finalized.
+    /// block and frees it with Module1.FreeHkMemory when disposed or finalized.
     /// </summary>
     internal sealed unsafe class NativeStreamReader : System.IO.Stream
     {
@@ -99,7 +99,7 @@ namespace Havok.Vdb.Convert.Stream.Reader
             if (!m_disposed)
             {
                 m_disposed = true;
-                Module1.hkFreeEx(hkMemoryType.HK_MEMORY_TYPE_HEAP, m_data);
+                Module1.FreeHkMemory(m_data, (ulong)m_length);
                 m_data = null;
             }
             base.Dispose(disposing);
