@@ -1,6 +1,4 @@
 using Havok.Vdb;
-using System;
-using System.Runtime.InteropServices;
 
 /// <summary>
 /// Native counterpart of DisplayHandler (104 bytes). The first 8 bytes hold a GCHandle to a
@@ -16,11 +14,10 @@ internal unsafe partial class Module1
     internal static DisplayHandlerSignaler* bsk(DisplayHandlerSignaler* e, DisplayHandler owner, hkVdbClient* client)
     {
         var h = cqw(client);
-        InitCmdSignaler(e, owner, h);
-        hkVdbDisplayHandler_displayOptionsSet(h).Subscribe(e, (s, options) => RaiseDisplayOptionsSet((DisplayHandlerSignaler*)s, options));
-        hkVdbDisplayHandler_cameraAdded(h).Subscribe(e, (s, camera) => GetDisplayHandler((DisplayHandlerSignaler*)s).OnCameraAdded(CreateCameraEventArgs(camera)));
-        hkVdbDisplayHandler_cameraRemoved(h).Subscribe(e, (s, camera) => GetDisplayHandler((DisplayHandlerSignaler*)s).OnCameraRemoved(CreateCameraEventArgs(camera)));
-        return e;
+        hkVdbDisplayHandler_displayOptionsSet(h).Subscribe(e, (s, options) => CmdOwner<DisplayHandler>(s)?.OnDisplayOptionsSet(CreateDisplayOptionsSetArgs(options)));
+        hkVdbDisplayHandler_cameraAdded(h).Subscribe(e, (s, camera) => CmdOwner<DisplayHandler>(s)?.OnCameraAdded(CreateCameraEventArgs(camera)));
+        hkVdbDisplayHandler_cameraRemoved(h).Subscribe(e, (s, camera) => CmdOwner<DisplayHandler>(s)?.OnCameraRemoved(CreateCameraEventArgs(camera)));
+        return InitCmdSignaler(e, owner, h);
     }
 
     /// <summary>
@@ -28,25 +25,18 @@ internal unsafe partial class Module1
     /// </summary>
     internal static void DisplayHandlerSignaler_delete(DisplayHandlerSignaler* e)
     {
-        var h = *((hkVdbDisplayHandler**)e + 1);
+        var h = CmdHandler<hkVdbDisplayHandler>(e);
         hkVdbDisplayHandler_displayOptionsSet(h).Unsubscribe(e);
         hkVdbDisplayHandler_cameraAdded(h).Unsubscribe(e);
         hkVdbDisplayHandler_cameraRemoved(h).Unsubscribe(e);
-        ReleaseReference((hkReferencedObject*)h);
-        FreeGcHandle((WeakRoot*)e);
-        FreeNative(e, 104ul);
+        DeleteCmdSignaler(e, 104ul);
     }
 
-    /// <summary>
-    /// Same null-target risk as the client raisers: a collected handler throws here.
-    /// </summary>
-    internal static DisplayHandler GetDisplayHandler(DisplayHandlerSignaler* e) => GetHandleTarget((WeakRoot*)e).Target as DisplayHandler;
-
-    internal static void RaiseDisplayOptionsSet(DisplayHandlerSignaler* e, hkVdbDisplayOptions* options)
+    internal static DisplayOptionsSetEventArgs CreateDisplayOptionsSetArgs(hkVdbDisplayOptions* options)
     {
         var args = new DisplayOptionsSetEventArgs();
         args._DisplayOptions = bsi(options);
-        GetDisplayHandler(e).OnDisplayOptionsSet(args);
+        return args;
     }
 
     internal static DisplayOptions bsi(hkVdbDisplayOptions* options)

@@ -1,6 +1,8 @@
 // Stand-in for the engine renderer's visual-debugger plugin (hkgVdbPlugin), not the renderer
 // itself: the camera part of its state, its cameras (each an info block: where it comes from
-// and its view) and its camera controllers by scheme name.
+// and its view) and its camera controllers by scheme name. It has its own local camera, takes
+// the cameras the server reports from the client's display handler and turns its local camera's
+// up axis with the display options. Nothing steers a camera.
 using System;
 using System.Collections.Generic;
 
@@ -14,6 +16,10 @@ internal struct hkgVdbCameraInfo
 
 internal sealed partial class hkgVdbPluginStandIn
 {
+    /// <summary>The plugin's own camera, under the name CameraModule.DefaultCameraName gives.</summary>
+    internal const string LocalCameraName = "Local Viewport Camera";
+    /// <summary>The client's display handler it listens to, with a reference of its own.</summary>
+    internal IntPtr m_displayHandler;
     /// <summary>Whether the controller of each scheme is enabled.</summary>
     internal readonly Dictionary<string, bool> m_cameraControllers = new Dictionary<string, bool>();
     /// <summary>The cameras by name, each an hkgVdbCameraInfo block.</summary>
@@ -41,10 +47,38 @@ internal sealed partial class hkgVdbPluginStandIn
         m_cameras.Remove(name);
         Module1.FreeNative((void*)p, (ulong)sizeof(hkgVdbCameraInfo));
     }
+
+    /// <summary>Stops listening to the display handler once the last reference is gone.</summary>
+    internal override unsafe void Released(void* self)
+    {
+        var h = (hkVdbDisplayHandler*)m_displayHandler;
+        if (h == null)
+            return;
+        Module1.hkVdbDisplayHandler_displayOptionsSet(h).Unsubscribe(self);
+        Module1.hkVdbDisplayHandler_cameraAdded(h).Unsubscribe(self);
+        Module1.hkVdbDisplayHandler_cameraRemoved(h).Unsubscribe(self);
+        Module1.ReleaseReference((hkReferencedObject*)h);
+        m_displayHandler = IntPtr.Zero;
+    }
 }
 
 internal unsafe partial class Module1
 {
+    /// <summary>
+    /// Gives a new plugin its local camera (looking at the origin from +Z, Y up) and has it take
+    /// the server's cameras, as Remote, and display options from the client's display handler.
+    /// </summary>
+    internal static void InitPluginCameras(hkgVdbPlugin* plugin, hkVdbClient* client)
+    {
+        var p = PluginStandIn(plugin);
+        p.ReportCamera(hkgVdbPluginStandIn.LocalCameraName, hkgCameraSource.None, new hkVector4f { m_z = 10f }, new hkVector4f(), new hkVector4f { m_y = 1f });
+        var h = cqw(client);
+        p.m_displayHandler = (IntPtr)h;
+        hkVdbDisplayHandler_cameraAdded(h).Subscribe(plugin, (s, c) => PluginStandIn((hkgVdbPlugin*)s).ReportCamera(new string(c->m_name), hkgCameraSource.Remote, c->m_from, c->m_to, c->m_up));
+        hkVdbDisplayHandler_cameraRemoved(h).Subscribe(plugin, (s, c) => PluginStandIn((hkgVdbPlugin*)s).RemoveCamera(new string(c->m_name)));
+        hkVdbDisplayHandler_displayOptionsSet(h).Subscribe(plugin, (s, o) => hkgVdbPlugin_getCameraInfo((hkgVdbPlugin*)s, hkgVdbPluginStandIn.LocalCameraName)->m_up = o->m_up);
+    }
+
     /// <summary>Makes the plugin's controller for a scheme, disabled.</summary>
     internal static void hkgVdbPlugin_addCameraController(hkgVdbPlugin* plugin, string schemeName) => PluginStandIn(plugin).m_cameraControllers[schemeName] = false;
     internal static void hkgVdbPlugin_setCameraControllerEnabled(hkgVdbPlugin* plugin, string schemeName, bool enabled) => PluginStandIn(plugin).m_cameraControllers[schemeName] = enabled;

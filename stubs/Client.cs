@@ -97,16 +97,19 @@ internal unsafe partial class Module1
         return true;
     }
 
+    /// <summary>A connection is made for each use: the source, the application and the calling thread.</summary>
+    private static readonly hkVdbConnectionUse.Enum[] s_connectionUses = { hkVdbConnectionUse.Enum.SOURCE, hkVdbConnectionUse.Enum.APPLICATION, hkVdbConnectionUse.Enum.CALLING_THREAD };
+
     private static void Connect(hkVdbClient* client, hkVdbConnectionStandIn.Kind kind, string filePath, string machineName, ushort port)
     {
         hkVdbClient_disconnect(client);
         var c = ClientStandIn(client);
-        foreach (var use in new[] { hkVdbConnectionUse.Enum.SOURCE, hkVdbConnectionUse.Enum.APPLICATION })
+        foreach (var use in s_connectionUses)
             c.m_connections[use] = (IntPtr)NewConnection(new hkVdbConnectionStandIn { m_kind = kind, m_filePath = filePath, m_machineName = machineName, m_port = port });
         hkVdbSignalResult* result = stackalloc hkVdbSignalResult[1];
-        foreach (var use in new[] { hkVdbConnectionUse.Enum.SOURCE, hkVdbConnectionUse.Enum.APPLICATION })
+        foreach (var use in s_connectionUses)
             c.m_connecting.Fire((s, slot) => slot((void*)s, client, use, (hkVdbConnection*)c.m_connections[use], result));
-        foreach (var use in new[] { hkVdbConnectionUse.Enum.SOURCE, hkVdbConnectionUse.Enum.APPLICATION })
+        foreach (var use in s_connectionUses)
             c.m_connected.Fire((s, slot) => slot((void*)s, client, use, (hkVdbConnection*)c.m_connections[use]));
     }
 

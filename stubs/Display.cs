@@ -21,6 +21,7 @@ public unsafe struct hkDisplayCamera
     internal BackfaceCulling.Enum m_culling;
     internal Projection.Enum m_projection;
     internal Handedness.Enum m_handedness;
+    internal hkVector4f m_from, m_to, m_up;
 }
 
 internal unsafe delegate void hkVdbDisplayOptionsSlot(void* subscriber, hkVdbDisplayOptions* options);
@@ -86,9 +87,9 @@ internal static unsafe partial class hkVdbFeed
         });
     }
 
-    /// <summary>The server adds a camera, or replaces the one with that name.</summary>
+    /// <summary>The server adds a camera with its view, or replaces the one with that name.</summary>
     internal static void CameraAdded(hkVdbClient* client, string name, hkDisplayCamera.BackfaceCulling.Enum culling,
-        hkDisplayCamera.Projection.Enum projection, hkDisplayCamera.Handedness.Enum handedness)
+        hkDisplayCamera.Projection.Enum projection, hkDisplayCamera.Handedness.Enum handedness, hkVector4f from, hkVector4f to, hkVector4f up)
     {
         Queue(client, () =>
         {
@@ -99,6 +100,9 @@ internal static unsafe partial class hkVdbFeed
             camera->m_culling = culling;
             camera->m_projection = projection;
             camera->m_handedness = handedness;
+            camera->m_from = from;
+            camera->m_to = to;
+            camera->m_up = up;
             h.m_cameras[name] = (IntPtr)camera;
             h.m_cameraAdded.Fire((s, slot) => slot((void*)s, camera));
         });

@@ -17,6 +17,9 @@ internal enum hkMemoryType { HK_MEMORY_TYPE_HEAP }
 internal class hkStandIn
 {
     internal int m_refCount = 1;
+
+    /// <summary>Called when the last reference to the object at self is released.</summary>
+    internal virtual unsafe void Released(void* self) { }
 }
 
 /// <summary>
@@ -103,8 +106,8 @@ internal unsafe partial class Module1
 
     internal static void ReleaseReference(hkReferencedObject* p)
     {
-        if (p != null)
-            StandIn<hkStandIn>(p).m_refCount--;
+        if (p != null && --StandIn<hkStandIn>(p).m_refCount == 0)
+            StandIn<hkStandIn>(p).Released(p);
     }
 
     internal static void RemoveReference(hkReferencedObject* p) => ReleaseReference(p);

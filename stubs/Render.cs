@@ -206,7 +206,7 @@ internal unsafe partial class Module1
     internal static void ctv(hkgVdbPropLineGraphWidget* w) => StandIn<hkgVdbPropLineGraphWidgetStandIn>(w).m_watches.Clear();
 
     // Plugin
-    /// <summary>A plugin drawing into the window; its command signals add and remove its render objects.</summary>
+    /// <summary>A plugin drawing into the window; its command signals add and remove its render objects. Its cameras are in Camera.cs.</summary>
     internal static hkgVdbPlugin* hkgVdbPlugin_new(hkgWindow* window, hkVdbClient* client)
     {
         var p = new hkgVdbPluginStandIn
@@ -218,6 +218,7 @@ internal unsafe partial class Module1
         };
         var plugin = NewStandIn<hkgVdbPlugin>(p);
         CmdSignalsStandIn((void*)p.m_cmdSignals).m_geometry.Subscribe(plugin, (s, id, added) => hkgVdbPlugin_onGeometry((hkgVdbPlugin*)s, id, added));
+        InitPluginCameras(plugin, client);
         return plugin;
     }
 

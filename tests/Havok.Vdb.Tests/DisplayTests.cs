@@ -5,7 +5,7 @@ using Xunit;
 
 public unsafe class DisplayTests
 {
-    static hkgVdbPlugin* Plugin() => Module1.NewStandIn<hkgVdbPlugin>(new hkgVdbPluginStandIn());
+    static hkgVdbPlugin* Plugin() => Module1.hkgVdbPlugin_new(null, Module1.hkVdbClient_new(null, null));
     static hkVector4f V(float x, float y, float z) => new hkVector4f { m_x = x, m_y = y, m_z = z };
 
     [Fact]
@@ -36,7 +36,7 @@ public unsafe class DisplayTests
         handler.CameraRemoved.Event += (h, a) => seen.Add("removed " + a.Name + " " + a.Projection);
 
         hkVdbFeed.CameraAdded(client, "Top", hkDisplayCamera.BackfaceCulling.Enum.BACKFACE_CULLING_CCW,
-            hkDisplayCamera.Projection.Enum.ORTHOGRAPHIC, hkDisplayCamera.Handedness.Enum.LEFT_HANDED);
+            hkDisplayCamera.Projection.Enum.ORTHOGRAPHIC, hkDisplayCamera.Handedness.Enum.LEFT_HANDED, V(0, 9, 0), V(0, 0, 0), V(0, 0, 1));
         hkVdbFeed.CameraRemoved(client, "Top");
         Module1.hkVdbClient_step(client, 0);
 
@@ -61,7 +61,7 @@ public unsafe class DisplayTests
     }
 
     [Fact]
-    public void InitializeMakesTheFourControllersWithOnlyFlyEnabled()
+    public void InitializeMakesTheFourControllersWithOnlyFlyEnabledAndDisposeGivesThePluginBack()
     {
         var plugin = Plugin();
         var module = new CameraModule();
@@ -71,54 +71,51 @@ public unsafe class DisplayTests
         Assert.Same(module.CameraControllers[0], module.RenderCameraController);
         Assert.Equal(new Dictionary<string, bool> { { "Fly", true }, { "Max", false }, { "Maya", false }, { "Unreal Engine", false } },
             Module1.PluginStandIn(plugin).m_cameraControllers);
+        module.Dispose();
+        Assert.Equal(1, Module1.PluginStandIn(plugin).m_refCount);
     }
 
-    [Theory]
-    [InlineData(0, true)]
-    [InlineData(1, false)]
-    [InlineData(-1, false)]
-    public void SwitchingTheControllerMovesTheEnabledFlagOnlyOnALocalCamera(int source, bool switches)
+    [Fact]
+    public void ChoosingMaxOnTheLocalCameraEnablesMaxAndDisablesFly()
     {
         var plugin = Plugin();
         var module = new CameraModule();
         module.Initialize(plugin);
-        if (source >= 0)
-            Module1.PluginStandIn(plugin).ReportCamera(module.DefaultCameraName, (hkgCameraSource)source, V(0, 0, 5), V(0, 0, 0), V(0, 1, 0));
 
         var max = module.CameraControllers[1];
         module.RenderCameraController = max;
 
         Assert.Same(max, module.RenderCameraController);
-        Assert.Equal(!switches, Module1.PluginStandIn(plugin).m_cameraControllers["Fly"]);
-        Assert.Equal(switches, Module1.PluginStandIn(plugin).m_cameraControllers["Max"]);
+        Assert.False(Module1.PluginStandIn(plugin).m_cameraControllers["Fly"]);
+        Assert.True(Module1.PluginStandIn(plugin).m_cameraControllers["Max"]);
     }
 
     [Fact]
-    public void ReportedCamerasFillTheMapAndTheRenderCameraProperties()
+    public void ServerCamerasAndTheUpAxisReachTheCameraModule()
     {
-        var plugin = Plugin();
-        var cameras = Module1.PluginStandIn(plugin);
+        var client = Module1.hkVdbClient_new(null, null);
         var module = new CameraModule();
-        module.Initialize(plugin);
-        Assert.True(module.UpdateProperties(true));
-
-        cameras.ReportCamera("Remote", hkgCameraSource.Remote, V(1, 0, 0), V(0, 0, 0), V(0, 0, 1));
-        cameras.ReportCamera(module.DefaultCameraName, hkgCameraSource.None, V(1, 2, 3), V(0, 0, 0), V(0, 1, 0));
-        Assert.False(module.UpdateProperties(false));
-        var render = module.RenderCameraProperties;
-        Assert.Equal(3f, render.From.Z);
-        Assert.Equal(1f, module.GetCameraProperties("Remote").From.X);
-
-        cameras.ReportCamera(module.DefaultCameraName, hkgCameraSource.None, V(4, 5, 6), V(0, 0, 0), V(0, 0, 1));
-        cameras.RemoveCamera("Remote");
-        module.UpdateProperties(false);
-        Assert.Same(render, module.RenderCameraProperties);
-        Assert.Equal(6f, render.From.Z);
-        Assert.Equal(1f, render.Up.Y);
-        Assert.Null(module.GetCameraProperties("Remote"));
+        module.Initialize(Module1.hkgVdbPlugin_new(null, client));
+        hkVdbFeed.DisplayOptionsSet(client, 0f, 0f, 1f);
+        hkVdbFeed.CameraAdded(client, "Top", hkDisplayCamera.BackfaceCulling.Enum.BACKFACE_CULLING_CW,
+            hkDisplayCamera.Projection.Enum.ORTHOGRAPHIC, hkDisplayCamera.Handedness.Enum.RIGHT_HANDED, V(0, 9, 0), V(0, 0, 0), V(0, 0, 1));
+        Module1.hkVdbClient_step(client, 0);
 
         Assert.False(module.UpdateProperties(true));
+        var render = module.RenderCameraProperties;
         Assert.Equal(1f, render.Up.Z);
+        Assert.Equal(9f, module.GetCameraProperties("Top").From.Y);
+
+        hkVdbFeed.DisplayOptionsSet(client, 1f, 0f, 0f);
+        hkVdbFeed.CameraRemoved(client, "Top");
+        Module1.hkVdbClient_step(client, 0);
+        module.UpdateProperties(false);
+        Assert.Same(render, module.RenderCameraProperties);
+        Assert.Equal(1f, render.Up.Z);
+        Assert.Null(module.GetCameraProperties("Top"));
+
+        module.UpdateProperties(true);
+        Assert.Equal(1f, render.Up.X);
     }
 
     [Fact]

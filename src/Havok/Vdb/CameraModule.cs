@@ -46,9 +46,9 @@ namespace Havok.Vdb
                 throw new InvalidOperationException("Already initialized the camera plugin.");
             }
             m_plugin = plugin;
-            // m_plugin is assigned before ReleaseReference is called on it. fnCleanUp later calls
+            // m_plugin is assigned before a reference is added on it. fnCleanUp later calls
             // RemoveReference on it, but only while it is still non-null.
-            Module1.ReleaseReference((hkReferencedObject*)plugin);
+            Module1.AddReference((hkReferencedObject*)plugin);
             FlyCameraController flycam = new FlyCameraController(m_plugin);
             // The fly camera is the starting render controller and the only controller enabled
             // here. It sits at index 0 of CameraControllers.

@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
 using System.Windows.Media;
 
 namespace Havok.Vdb
@@ -9,6 +11,8 @@ namespace Havok.Vdb
     public sealed unsafe partial class RenderSurface
     {
         private hkgWindowWpf* m_window;
+        private Panel m_panel;
+        private bool m_dragThresholdCrossed;
 
         #region Initialization
         /// <summary>
@@ -23,6 +27,9 @@ namespace Havok.Vdb
                 throw new InvalidOperationException("Already initialized");
             }
             m_window = Module1.hkgWindowWpf_new(panel);
+            m_panel = panel;
+            panel.MouseDown += OnPanelMouseDown;
+            panel.MouseMove += OnPanelMouseMove;
             m_plugin = Module1.hkgVdbPlugin_new((hkgWindow*)m_window, m_client);
             m_pluginSignals = Module1.hkgVdbPlugin_getCmdSignals(m_plugin);
             m_signaler = Module1.RenderSurfaceSignaler_new((RenderSurfaceSignaler*)Module1.AllocateNative(Module1.RenderSurfaceSignalerSize), this, m_plugin);
@@ -62,6 +69,34 @@ namespace Havok.Vdb
             m_plugin = null;
             Module1.hkgWindowWpf_delete(m_window);
             m_window = null;
+            m_panel.MouseDown -= OnPanelMouseDown;
+            m_panel.MouseMove -= OnPanelMouseMove;
+            m_panel = null;
+        }
+        #endregion
+
+        #region Input
+        void OnPanelMouseDown(object sender, MouseButtonEventArgs e)
+        {
+            m_capturedMousePosition = e.GetPosition(m_panel);
+            m_dragThresholdCrossed = false;
+        }
+
+        /// <summary>
+        /// A move with a button held that goes farther from the press than the system's drag
+        /// distance crosses the camera input drag threshold, once per press.
+        /// </summary>
+        void OnPanelMouseMove(object sender, MouseEventArgs e)
+        {
+            bool held = e.LeftButton == MouseButtonState.Pressed || e.RightButton == MouseButtonState.Pressed || e.MiddleButton == MouseButtonState.Pressed;
+            Point position = e.GetPosition(m_panel);
+            if (held && !m_dragThresholdCrossed
+                && (Math.Abs(position.X - m_capturedMousePosition.X) > SystemParameters.MinimumHorizontalDragDistance
+                    || Math.Abs(position.Y - m_capturedMousePosition.Y) > SystemParameters.MinimumVerticalDragDistance))
+            {
+                m_dragThresholdCrossed = true;
+                OnInputDragThresholdCrossed();
+            }
         }
         #endregion
 
