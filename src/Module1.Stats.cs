@@ -114,9 +114,9 @@ internal unsafe partial class Module1
     {
         var processRoots = new Dictionary<int, ITimerNode>();
         for (var i = 0; i < stats->m_numProcesses; i++)
-            processRoots[stats->m_processIds[i]] = new TimerNode(stateStorage, AddReference(stats->m_tree), stats->m_processRoots[i]);
+            processRoots[stats->m_processIds[i]] = new TimerNode(stateStorage, stats->m_tree, stats->m_processRoots[i]);
         dst._NumThreads = stats->m_numThreads;
-        dst._RootTimerNode = new TimerNode(stateStorage, AddReference(stats->m_tree));
+        dst._RootTimerNode = new TimerNode(stateStorage, stats->m_tree);
         dst._ProcessTimersOmitted = target.ProcessTimersOmitted;
         dst._TotalServerTime = stats->m_totalServerTime;
         dst._ProcessRootTimerNodes = new ReadOnlyDictionary<int, ITimerNode>(processRoots);

@@ -117,7 +117,7 @@ internal unsafe partial class Module1
     internal static hkVdbStatsHandlerStandIn StatsStandIn(hkVdbStatsHandler* h) => StandIn<hkVdbStatsHandlerStandIn>(h);
     internal static ushort dej(hkVdbStatsHandler* h) => StatsStandIn(h).m_sampleWindow;
     internal static void dei(hkVdbStatsHandler* h, ushort size) => StatsStandIn(h).m_sampleWindow = size;
-    internal static hkVdbStatsDeprecatedTree* dhv(hkVdbGroupMemoryStats* stats) => AddReference(stats->m_tree);
+    internal static hkVdbStatsDeprecatedTree* dhv(hkVdbGroupMemoryStats* stats) => stats->m_tree;
     internal static hkStandInSignal<hkVdbFrameStatsSlot> hkVdbStatsHandler_frameStatsUpdated(hkVdbStatsHandler* h) => StatsStandIn(h).m_frameStatsUpdated;
     internal static hkStandInSignal<hkVdbTimerStatsSlot> hkVdbStatsHandler_timerStats(hkVdbStatsHandler* h, int type) => StatsStandIn(h).m_timerStats[type];
     internal static hkStandInSignal<hkVdbGroupMemoryStatsSlot> hkVdbStatsHandler_groupMemoryStats(hkVdbStatsHandler* h) => StatsStandIn(h).m_groupMemoryStats;

@@ -50,6 +50,8 @@ public unsafe class ValueTests
         Assert.Equal("a (localhost:25001)", a.ToString());
         var b = new ServerInfo { _Name = "b", _IpAddress = IPAddress.Parse("10.0.0.2"), _Port = 25001 };
         Assert.Equal("b (10.0.0.2:25001)", b.ToString());
+        Assert.Equal("v6 (::1:25001)", new ServerInfo { _Name = "v6", _IpAddress = IPAddress.IPv6Loopback, _Port = 25001 }.ToString());
+        Assert.Equal(" (localhost:0)", new ServerInfo().ToString());
 
         var c = new ServerInfo { _Name = "c", _Description = "other", _IpAddress = IPAddress.Parse("10.0.0.2"), _Port = 25001 };
         Assert.True(b.IsAddressEqual(c));

@@ -25,8 +25,8 @@ namespace Havok.Vdb
 			try
 			{
 				Monitor.Enter(s_resurrectionPool);
-				s_resurrectionPool.Push(obj);
-				Monitor.Exit(s_resurrectionPool);
+				try { s_resurrectionPool.Push(obj); }
+				finally { Monitor.Exit(s_resurrectionPool); }
 				if (reregisterForFinalization)
 				{
 					// The wrapper came back through its finalizer, so it must be registered again

@@ -26,8 +26,8 @@ namespace Havok.Vdb
 			try
 			{
 				Monitor.Enter(s_resurrectionPool);
-				s_resurrectionPool.Push(obj);
-				Monitor.Exit(s_resurrectionPool);
+				try { s_resurrectionPool.Push(obj); }
+				finally { Monitor.Exit(s_resurrectionPool); }
 				if (reregisterForFinalization)
 				{
 					// Re-registers the wrapper so its finalizer runs again and it comes back to

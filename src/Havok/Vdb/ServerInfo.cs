@@ -29,7 +29,7 @@ namespace Havok.Vdb
         public sealed override string ToString()
         {
             string host;
-            if (_IpAddress.Address == 0L)
+            if (_IpAddress == null || IPAddress.Any.Equals(_IpAddress))
             {
                 host = "localhost";
             }
@@ -45,7 +45,7 @@ namespace Havok.Vdb
         /// </summary>
         public bool IsAddressEqual(ServerInfo otherServer)
         {
-            return _IpAddress.Equals(otherServer._IpAddress) && _Port == otherServer._Port;
+            return Equals(_IpAddress, otherServer._IpAddress) && _Port == otherServer._Port;
         }
 
         public int Protocol { get { return _Protocol; } }

@@ -25,7 +25,7 @@ namespace Havok.Vdb
 
 			if (rootTree != null)
 			{
-				Module1.ReleaseReference((hkReferencedObject*)rootTree);
+				Module1.AddReference(rootTree);
 			}
 		}
 
@@ -38,7 +38,7 @@ namespace Havok.Vdb
 
 			if (tree != null)
 			{
-				Module1.ReleaseReference((hkReferencedObject*)tree);
+				Module1.AddReference(tree);
 			}
 		}
 
@@ -159,7 +159,7 @@ namespace Havok.Vdb
 					var children = new List<ITimerNode>();
 					for (int i = 0; m_node != null && i < m_node->m_numChildren; i++)
 					{
-						children.Add(new TimerNode(m_stateStorage, Module1.AddReference(m_tree), m_node->m_children[i]));
+						children.Add(new TimerNode(m_stateStorage, m_tree, m_node->m_children[i]));
 					}
 					_Children = children.AsReadOnly();
 				}

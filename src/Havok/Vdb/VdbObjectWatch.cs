@@ -36,8 +36,8 @@ namespace Havok.Vdb
 			get { return this._Title ?? string.Format("{0}:{1}", Id, _PropPath); }
 			set
 			{
-				// Same rule as Color: a handler that throws puts the old title back. Null goes back to
-				// the composed title.
+				// Same rule as Color: a handler that throws puts the old title back and the exception
+				// goes on. Null goes back to the composed title.
 				if (_Title != value)
 				{
 					string original = this._Title;
@@ -49,6 +49,7 @@ namespace Havok.Vdb
 					catch (Exception)
 					{
 						this._Title = original;
+						throw;
 					}
 				}
 			}
@@ -62,7 +63,7 @@ namespace Havok.Vdb
 				{
 					Color original = this._Color;
 					// If a PropertyChanged handler throws, the old colour is restored and the
-					// exception is swallowed, so listeners never see a change that failed.
+					// exception goes on to the caller.
 					try
 					{
 						this._Color = value;
@@ -71,6 +72,7 @@ namespace Havok.Vdb
 					catch (Exception)
 					{
 						this._Color = original;
+						throw;
 					}
 				}
 			}

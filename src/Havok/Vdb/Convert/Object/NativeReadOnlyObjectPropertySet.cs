@@ -169,10 +169,10 @@ namespace Havok.Vdb.Convert.Object
 				if (m_iterator != null)
 				{
 					Module1.DisposeReflectVarIterator(m_iterator);
-					// The pointer is not cleared here, so a Reset after Dispose would free it
-					// again.
 					Module1.delete(m_iterator, 56);
 				}
+				// Cleared like Reset does, so a second Dispose or a Reset after it frees nothing.
+				m_iterator = null;
 			}
 			#endregion
 		}
