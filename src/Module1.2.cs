@@ -9,7 +9,7 @@ internal partial class Module1
     /// </summary>
     internal static unsafe void PopulateTimerStats(Havok.Vdb.StatsHandler target, Havok.Vdb.TimerNodeStateStorage stateStorage, Havok.Vdb.TimerStatsUpdatedEventArgs dst, hkVdbGroupMemoryStats* stats)
     {
-        hkVdbStatsDeprecatedTree* tree = dhv(stats);
+        hkVdbStatsDeprecatedTree* tree = hkVdbGroupMemoryStats_getTree(stats);
         dst._NumThreads = 1;
         dst._RootTimerNode = new Havok.Vdb.TimerNode(stateStorage, tree);
         dst._ProcessTimersOmitted = target.ProcessTimersOmitted;
@@ -38,7 +38,7 @@ internal partial class Module1
         // A separate buffer of size bytes is allocated and handed to the reader in place of
         // dataIn.
         void* dataOwnedByNativeStreamReader = hkMalloc(byteCount, 0u);
-        dne(dataOwnedByNativeStreamReader, dataIn, byteCount);
+        System.Buffer.MemoryCopy(dataIn, dataOwnedByNativeStreamReader, byteCount, byteCount);
         return new Havok.Vdb.Convert.Stream.Reader.NativeStreamReader(dataOwnedByNativeStreamReader, size);
     }
 
@@ -51,7 +51,7 @@ internal partial class Module1
     {
         cci(cliproppath, hkstorage);
         ccy(cliobject, hkstorage, 0, 0);
-        return cht(hkstorage);
+        return hkStringBuf_cString(hkstorage);
     }
 
     /// <summary>
@@ -60,10 +60,10 @@ internal partial class Module1
     /// </summary>
     internal static unsafe string ReadWideString(hkUtf8.WideFromUtf8* pathFromUtf8)
     {
-        if (dnr(pathFromUtf8) == null)
+        if (WideChars(pathFromUtf8) == null)
         {
             return null;
         }
-        return new string(dnr(pathFromUtf8));
+        return new string(WideChars(pathFromUtf8));
     }
 }

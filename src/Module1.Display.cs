@@ -13,7 +13,7 @@ internal unsafe partial class Module1
 {
     internal static DisplayHandlerSignaler* bsk(DisplayHandlerSignaler* e, DisplayHandler owner, hkVdbClient* client)
     {
-        var h = cqw(client);
+        var h = hkVdbClient_getDisplayHandler(client);
         hkVdbDisplayHandler_displayOptionsSet(h).Subscribe(e, (s, options) => CmdOwner<DisplayHandler>(s)?.OnDisplayOptionsSet(CreateDisplayOptionsSetArgs(options)));
         hkVdbDisplayHandler_cameraAdded(h).Subscribe(e, (s, camera) => CmdOwner<DisplayHandler>(s)?.OnCameraAdded(CreateCameraEventArgs(camera)));
         hkVdbDisplayHandler_cameraRemoved(h).Subscribe(e, (s, camera) => CmdOwner<DisplayHandler>(s)?.OnCameraRemoved(CreateCameraEventArgs(camera)));

@@ -65,7 +65,7 @@ internal unsafe partial class Module1
     #region Process
     internal static ProcessHandlerSignaler* CreateProcessSignaler(ProcessHandlerSignaler* e, ProcessHandler owner, hkVdbClient* client)
     {
-        var handler = cqv(client);
+        var handler = hkVdbClient_getProcessHandler(client);
         hkVdbProcessHandler_cmd(handler).Subscribe(e, (s, cmd) => RaiseProcessCmd((ProcessHandlerSignaler*)s, cmd));
         return InitCmdSignaler(e, owner, handler);
     }

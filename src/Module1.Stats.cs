@@ -22,7 +22,7 @@ internal unsafe partial class Module1
 
     internal static TimerStatsSignaler* byk(TimerStatsSignaler* e, StatsHandler owner, hkVdbClient* client)
     {
-        var handler = dff(client);
+        var handler = hkVdbClient_getStatsHandler(client);
         hkVdbStatsHandler_frameStatsUpdated(handler).Subscribe(e, (s, stats) =>
         {
             var h = CmdOwner<StatsHandler>(s);
@@ -39,21 +39,21 @@ internal unsafe partial class Module1
 
     internal static LocalTimerStatsSignaler* byh(LocalTimerStatsSignaler* e, StatsHandler owner, hkVdbClient* client)
     {
-        var handler = dff(client);
+        var handler = hkVdbClient_getStatsHandler(client);
         SubscribeTimerStats(e, handler, TimerStatsType.LocalTimer, h => h.LocalTimerStatsUpdated, (h, args) => h.OnLocalTimerStatsUpdated(args));
         return InitCmdSignaler(e, owner, handler);
     }
 
     internal static LocalLiveTimerStatsSignaler* byf(LocalLiveTimerStatsSignaler* e, StatsHandler owner, hkVdbClient* client)
     {
-        var handler = dff(client);
+        var handler = hkVdbClient_getStatsHandler(client);
         SubscribeTimerStats(e, handler, TimerStatsType.LocalLiveTimer, h => h.LocalLiveTimerStatsUpdated, (h, args) => h.OnLocalLiveTimerStatsUpdated(args));
         return InitCmdSignaler(e, owner, handler);
     }
 
     internal static GroupMemoryStatsSignaler* byd(GroupMemoryStatsSignaler* e, StatsHandler owner, hkVdbClient* client)
     {
-        var handler = dff(client);
+        var handler = hkVdbClient_getStatsHandler(client);
         hkVdbStatsHandler_groupMemoryStats(handler).Subscribe(e, (s, stats) =>
         {
             var h = CmdOwner<StatsHandler>(s);

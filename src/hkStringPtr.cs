@@ -13,12 +13,12 @@ internal struct hkStringPtr
 	[SpecialName]
 	public static unsafe void CopyFrom(hkStringPtr* target, hkStringPtr* source)
 	{
-		Module1.cji(target, source);
+		Module1.CopyStringPtr(target, source);
 	}
 
 	[SpecialName]
 	public static unsafe void Destroy(hkStringPtr* target)
 	{
-		Module1.clk(target);
+		Module1.DestroyStringPtr(target);
 	}
 }

@@ -28,7 +28,7 @@ internal unsafe partial class Module1
         {
             var data = AllocateNative((ulong)(size * elementSize));
             if (a->m_data != null)
-                dne(data, a->m_data, (ulong)(a->m_size * elementSize));
+                System.Buffer.MemoryCopy(a->m_data, data, a->m_size * elementSize, a->m_size * elementSize);
             FreeNative(a->m_data, (ulong)(a->m_capacity * elementSize));
             a->m_data = data;
             a->m_capacity = size;

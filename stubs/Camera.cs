@@ -72,7 +72,7 @@ internal unsafe partial class Module1
     {
         var p = PluginStandIn(plugin);
         p.ReportCamera(hkgVdbPluginStandIn.LocalCameraName, hkgCameraSource.None, new hkVector4f { m_z = 10f }, new hkVector4f(), new hkVector4f { m_y = 1f });
-        var h = cqw(client);
+        var h = hkVdbClient_getDisplayHandler(client);
         p.m_displayHandler = (IntPtr)h;
         hkVdbDisplayHandler_cameraAdded(h).Subscribe(plugin, (s, c) => PluginStandIn((hkgVdbPlugin*)s).ReportCamera(new string(c->m_name), hkgCameraSource.Remote, c->m_from, c->m_to, c->m_up));
         hkVdbDisplayHandler_cameraRemoved(h).Subscribe(plugin, (s, c) => PluginStandIn((hkgVdbPlugin*)s).RemoveCamera(new string(c->m_name)));

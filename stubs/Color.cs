@@ -11,7 +11,7 @@ internal partial class Module1
     internal static uint PackColor(byte a, byte r, byte g, byte b) => (uint)(a << 24 | r << 16 | g << 8 | b);
 
     /// <summary>Hue, saturation, value and alpha in 0..1 to a packed colour.</summary>
-    internal static uint dia(float h, float s, float v, float a)
+    internal static uint PackColorFromHsv(float h, float s, float v, float a)
     {
         var f = h * 6f - (float)Math.Floor(h * 6f);
         var p = v * (1f - s);

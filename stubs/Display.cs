@@ -54,13 +54,13 @@ internal unsafe partial class Module1
     }
 
     /// <summary>The client's display handler, with a reference the caller releases.</summary>
-    internal static hkVdbDisplayHandler* cqw(hkVdbClient* client) => AddReference(ClientDisplayHandler(client));
+    internal static hkVdbDisplayHandler* hkVdbClient_getDisplayHandler(hkVdbClient* client) => AddReference(ClientDisplayHandler(client));
 
     internal static hkVdbDisplayHandlerStandIn DisplayHandlerStandIn(hkVdbDisplayHandler* h) => StandIn<hkVdbDisplayHandlerStandIn>(h);
-    internal static hkVdbDisplayOptions* cns(hkVdbDisplayHandler* h) => (hkVdbDisplayOptions*)DisplayHandlerStandIn(h).m_options;
+    internal static hkVdbDisplayOptions* hkVdbDisplayHandler_getDisplayOptions(hkVdbDisplayHandler* h) => (hkVdbDisplayOptions*)DisplayHandlerStandIn(h).m_options;
 
     /// <summary>Constructs the default options in place: Y up.</summary>
-    internal static hkVdbDisplayOptions* cwc(hkVdbDisplayOptions* o)
+    internal static hkVdbDisplayOptions* ConstructDisplayOptions(hkVdbDisplayOptions* o)
     {
         o->m_up = new hkVector4f { m_y = 1f };
         return o;

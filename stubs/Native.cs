@@ -76,9 +76,6 @@ internal unsafe partial class Module1
     internal static void delete(void* p, ulong size) => FreeNative(p, size);
     internal static void* hkMalloc(ulong size, uint flags) => AllocateNative(size);
     internal static void hkFreeEx(hkMemoryType type, void* p) => FreeNative(p, 0UL);
-    internal static void dne(void* dst, void* src, ulong n) => Buffer.MemoryCopy(src, dst, n, n);
-    internal static void* cwa(ulong size) => AllocateNative(size);
-    internal static void cwb(void* p, ulong size) => FreeNative(p, size);
 
     /// <summary>Allocates a block of at least 8 bytes that holds a handle to the state.</summary>
     internal static T* NewStandIn<T>(hkStandIn state, ulong size = 8UL) where T : unmanaged

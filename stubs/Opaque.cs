@@ -94,6 +94,6 @@ internal unsafe partial class Module1
     internal static void DisposeVariant23Slot(SignalVariant23.Slot* e) { }
     internal static void DisposeVariant24Slot(SignalVariant24.Slot* e) { }
     internal static void DisposeVariant25Slot(SignalVariant25.Slot* e) { }
-    internal static void cji(hkStringPtr* target, hkStringPtr* source) => *target = *source;
-    internal static void clk(hkStringPtr* target) => *target = default(hkStringPtr);
+    internal static void CopyStringPtr(hkStringPtr* target, hkStringPtr* source) => *target = *source;
+    internal static void DestroyStringPtr(hkStringPtr* target) => *target = default(hkStringPtr);
 }

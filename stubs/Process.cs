@@ -60,7 +60,7 @@ internal sealed unsafe partial class hkVdbClientStandIn
 
 internal unsafe partial class Module1
 {
-    internal static hkVdbProcessHandler* cqv(hkVdbClient* client) => AddReference((hkVdbProcessHandler*)ClientStandIn(client).m_processHandler);
+    internal static hkVdbProcessHandler* hkVdbClient_getProcessHandler(hkVdbClient* client) => AddReference((hkVdbProcessHandler*)ClientStandIn(client).m_processHandler);
     internal static hkVdbSetupHandler* hkVdbClient_getSetupHandler(hkVdbClient* client) => AddReference((hkVdbSetupHandler*)ClientStandIn(client).m_setupHandler);
 
     /// <summary>

@@ -133,12 +133,11 @@ internal unsafe partial class Module1
     internal static sbyte* IteratorName(hkVdbReflect.Var._Iterator* it) => (sbyte*)((hkReflectValue)VarTarget(IteratorValue(it))).m_name;
 
     private static void CopyVar(void* target, void* source) => SetVarTarget(target, VarTarget(source));
-    internal static void chu(hkReflect.Var* target, hkReflect.Var* source) => CopyVar(target, source);
-    internal static void cie(hkReflect.Var* target) => DestroyReflectVar(target);
-    internal static void czo(hkReflect.RecordVar* target, hkReflect.RecordVar* source) => CopyVar(target, source);
-    internal static void czp(hkReflect.RecordVar* target) => DestroyReflectVar((hkReflect.Var*)target);
-    internal static void dnq(hkReflect.CompoundVar* target, hkReflect.CompoundVar* source) => CopyVar(target, source);
-    internal static void dnp(hkReflect.CompoundVar* target) => DestroyReflectVar((hkReflect.Var*)target);
+    internal static void CopyReflectVar(hkReflect.Var* target, hkReflect.Var* source) => CopyVar(target, source);
+    internal static void CopyReflectVar(hkReflect.RecordVar* target, hkReflect.RecordVar* source) => CopyVar(target, source);
+    internal static void DestroyReflectVar(hkReflect.RecordVar* target) => DestroyReflectVar((hkReflect.Var*)target);
+    internal static void CopyReflectVar(hkReflect.CompoundVar* target, hkReflect.CompoundVar* source) => CopyVar(target, source);
+    internal static void DestroyReflectVar(hkReflect.CompoundVar* target) => DestroyReflectVar((hkReflect.Var*)target);
 
     internal static void AssignReflectVarCore(hkReflect.Var* target, hkReflect.Var* source)
     {
@@ -180,7 +179,7 @@ internal unsafe partial class Module1
         e->m_storage.m_data = p;
     }
 
-    internal static char* dnr(hkUtf8.WideFromUtf8* e) => (char*)e->m_storage.m_data;
+    internal static char* WideChars(hkUtf8.WideFromUtf8* e) => (char*)e->m_storage.m_data;
 
     internal static void DisposeUtf8Storage(Utf8Storage* e)
     {
@@ -204,7 +203,7 @@ internal unsafe partial class Module1
         b->m_length = length;
     }
 
-    internal static sbyte* cht(hkStringBuf* b) => b->m_chars;
+    internal static sbyte* hkStringBuf_cString(hkStringBuf* b) => b->m_chars;
 
     internal static void hkStringBuf_dispose(hkStringBuf* b)
     {
@@ -232,7 +231,7 @@ internal unsafe partial class Module1
             var to = (hkArrayHeader*)AllocateNative((ulong)sizeof(hkArrayHeader));
             var elementSize = f.m_kind == hkReflectKind.UlongList ? 8 : 4;
             ResizeNativeArray(to, from->m_size, elementSize);
-            dne(to->m_data, from->m_data, (ulong)(from->m_size * elementSize));
+            Buffer.MemoryCopy(from->m_data, to->m_data, from->m_size * elementSize, from->m_size * elementSize);
             *(hkArrayHeader**)c.m_address = to;
         }
         SetVarTarget(copy, c);

@@ -176,21 +176,21 @@ internal unsafe partial class Module1
     internal static void hkgVdbWidget_setEnabled(hkgVdbWidget* w, bool enabled) => WidgetStandIn(w).m_enabled = enabled;
     internal static void hkgVdbWidget_setOption(hkgVdbWidget* w, string name, object value) => WidgetStandIn(w).m_options[name] = value;
 
-    internal static hkgVdbStatLineGraphWidget* coz(hkgVdbStatLineGraphWidget* w) => InitStandIn(w, new hkgVdbWidgetStandIn());
-    internal static hkgVdbLocalStatLineGraphWidget* cpc(hkgVdbLocalStatLineGraphWidget* w) => InitStandIn(w, new hkgVdbWidgetStandIn());
-    internal static hkgVdbLocalLiveStatLineGraphWidget* cpf(hkgVdbLocalLiveStatLineGraphWidget* w) => InitStandIn(w, new hkgVdbWidgetStandIn());
-    internal static hkgVdbMemStatLineGraphWidget* cpi(hkgVdbMemStatLineGraphWidget* w) => InitStandIn(w, new hkgVdbWidgetStandIn());
-    internal static hkgVdbGroupMemLineGraphWidget* crt(hkgVdbGroupMemLineGraphWidget* w) => InitStandIn(w, new hkgVdbWidgetStandIn());
-    internal static hkgVdbPropLineGraphWidget* crs(hkgVdbPropLineGraphWidget* w) => InitStandIn(w, new hkgVdbPropLineGraphWidgetStandIn());
+    internal static hkgVdbStatLineGraphWidget* ConstructStatLineGraphWidget(hkgVdbStatLineGraphWidget* w) => InitStandIn(w, new hkgVdbWidgetStandIn());
+    internal static hkgVdbLocalStatLineGraphWidget* ConstructLocalStatLineGraphWidget(hkgVdbLocalStatLineGraphWidget* w) => InitStandIn(w, new hkgVdbWidgetStandIn());
+    internal static hkgVdbLocalLiveStatLineGraphWidget* ConstructLocalLiveStatLineGraphWidget(hkgVdbLocalLiveStatLineGraphWidget* w) => InitStandIn(w, new hkgVdbWidgetStandIn());
+    internal static hkgVdbMemStatLineGraphWidget* ConstructMemStatLineGraphWidget(hkgVdbMemStatLineGraphWidget* w) => InitStandIn(w, new hkgVdbWidgetStandIn());
+    internal static hkgVdbGroupMemLineGraphWidget* ConstructGroupMemLineGraphWidget(hkgVdbGroupMemLineGraphWidget* w) => InitStandIn(w, new hkgVdbWidgetStandIn());
+    internal static hkgVdbPropLineGraphWidget* ConstructPropLineGraphWidget(hkgVdbPropLineGraphWidget* w) => InitStandIn(w, new hkgVdbPropLineGraphWidgetStandIn());
 
     /// <summary>The bar graph's "Process Timers Omitted" option as last set; unset, false.</summary>
-    internal static hkBool cpo(hkgVdbStatBarGraphWidget* w)
+    internal static hkBool hkgVdbStatBarGraphWidget_getProcessTimersOmitted(hkgVdbStatBarGraphWidget* w)
     {
         object value;
         return new hkBool { m_bool = (byte)(WidgetStandIn(w).m_options.TryGetValue("Process Timers Omitted", out value) && (bool)value ? 1 : 0) };
     }
 
-    internal static bool cpn(hkBool b) => b.m_bool != 0;
+    internal static bool ToBool(hkBool b) => b.m_bool != 0;
 
     /// <summary>Plots the object's property; refuses one already plotted.</summary>
     internal static bool hkgVdbPropLineGraphWidget_addWatch(hkgVdbPropLineGraphWidget* w, ulong id, string path, string title, uint color)
@@ -203,7 +203,7 @@ internal unsafe partial class Module1
     }
 
     internal static void hkgVdbPropLineGraphWidget_removeWatch(hkgVdbPropLineGraphWidget* w, ulong id, string path) => StandIn<hkgVdbPropLineGraphWidgetStandIn>(w).m_watches.RemoveAll(x => x.id == id && x.path == path);
-    internal static void ctv(hkgVdbPropLineGraphWidget* w) => StandIn<hkgVdbPropLineGraphWidgetStandIn>(w).m_watches.Clear();
+    internal static void hkgVdbPropLineGraphWidget_clearWatches(hkgVdbPropLineGraphWidget* w) => StandIn<hkgVdbPropLineGraphWidgetStandIn>(w).m_watches.Clear();
 
     // Plugin
     /// <summary>A plugin drawing into the window; its command signals add and remove its render objects. Its cameras are in Camera.cs.</summary>

@@ -113,17 +113,17 @@ internal sealed unsafe partial class hkVdbClientStandIn
 
 internal unsafe partial class Module1
 {
-    internal static hkVdbStatsHandler* dff(hkVdbClient* client) => AddReference((hkVdbStatsHandler*)ClientStandIn(client).m_statsHandler);
+    internal static hkVdbStatsHandler* hkVdbClient_getStatsHandler(hkVdbClient* client) => AddReference((hkVdbStatsHandler*)ClientStandIn(client).m_statsHandler);
     internal static hkVdbStatsHandlerStandIn StatsStandIn(hkVdbStatsHandler* h) => StandIn<hkVdbStatsHandlerStandIn>(h);
-    internal static ushort dej(hkVdbStatsHandler* h) => StatsStandIn(h).m_sampleWindow;
-    internal static void dei(hkVdbStatsHandler* h, ushort size) => StatsStandIn(h).m_sampleWindow = size;
-    internal static hkVdbStatsDeprecatedTree* dhv(hkVdbGroupMemoryStats* stats) => stats->m_tree;
+    internal static ushort hkVdbStatsHandler_getFrameSampleWindowSize(hkVdbStatsHandler* h) => StatsStandIn(h).m_sampleWindow;
+    internal static void hkVdbStatsHandler_setFrameSampleWindowSize(hkVdbStatsHandler* h, ushort size) => StatsStandIn(h).m_sampleWindow = size;
+    internal static hkVdbStatsDeprecatedTree* hkVdbGroupMemoryStats_getTree(hkVdbGroupMemoryStats* stats) => stats->m_tree;
     internal static hkStandInSignal<hkVdbFrameStatsSlot> hkVdbStatsHandler_frameStatsUpdated(hkVdbStatsHandler* h) => StatsStandIn(h).m_frameStatsUpdated;
     internal static hkStandInSignal<hkVdbTimerStatsSlot> hkVdbStatsHandler_timerStats(hkVdbStatsHandler* h, int type) => StatsStandIn(h).m_timerStats[type];
     internal static hkStandInSignal<hkVdbGroupMemoryStatsSlot> hkVdbStatsHandler_groupMemoryStats(hkVdbStatsHandler* h) => StatsStandIn(h).m_groupMemoryStats;
 
     /// <summary>The current frame stats, in a block that lives until the next call.</summary>
-    internal static hkVdbFrameStats* dem(hkVdbStatsHandler* h)
+    internal static hkVdbFrameStats* hkVdbStatsHandler_getFrameStats(hkVdbStatsHandler* h)
     {
         var s = StatsStandIn(h);
         FreeNative((void*)s.m_frameStats, 0UL);

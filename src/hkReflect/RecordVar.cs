@@ -16,13 +16,13 @@ namespace hkReflect
 		[SpecialName]
 		public static unsafe void CopyFrom(RecordVar* target, RecordVar* source)
 		{
-			Module1.czo(target, source);
+			Module1.CopyReflectVar(target, source);
 		}
 
 		[SpecialName]
 		public static unsafe void Destroy(RecordVar* target)
 		{
-			Module1.czp(target);
+			Module1.DestroyReflectVar(target);
 		}
 	}
 }

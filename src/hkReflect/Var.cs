@@ -15,13 +15,13 @@ namespace hkReflect
 		[SpecialName]
 		public static unsafe void CopyFrom(Var* target, Var* source)
 		{
-			Module1.chu(target, source);
+			Module1.CopyReflectVar(target, source);
 		}
 
 		[SpecialName]
 		public static unsafe void Destroy(Var* target)
 		{
-			Module1.cie(target);
+			Module1.DestroyReflectVar(target);
 		}
 	}
 }

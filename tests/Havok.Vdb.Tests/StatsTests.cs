@@ -71,7 +71,7 @@ public unsafe class StatsTests
     {
         var native = Module1.hkVdbClient_new(null, null);
         var stats = new StatsHandler(native);
-        var h = Module1.StatsStandIn(Module1.dff(native));
+        var h = Module1.StatsStandIn(Module1.hkVdbClient_getStatsHandler(native));
         var fired = 0;
         stats.FrameStatsUpdated.Event += (s, a) => fired++;
         Assert.Equal(new[] { 1, 1, 1, 1, 1 }, new[] { h.m_frameStatsUpdated.Count, h.m_timerStats[0].Count, h.m_timerStats[1].Count, h.m_timerStats[2].Count, h.m_groupMemoryStats.Count });

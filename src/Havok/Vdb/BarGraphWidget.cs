@@ -15,7 +15,7 @@ namespace Havok.Vdb
 				hkgVdbStatBarGraphWidget* ptr = (hkgVdbStatBarGraphWidget*)m_widget;
 				// Without a native widget the option starts as true. Otherwise it is read from the
 				// native widget.
-				flag2 = ((ptr == null) ? true : Module1.cpn(Module1.cpo(ptr)));
+				flag2 = ((ptr == null) ? true : Module1.ToBool(Module1.hkgVdbStatBarGraphWidget_getProcessTimersOmitted(ptr)));
 				PropertyChangedEventHandler onChange = OnPropertyChanged;
 				_Options.AddProperty("Process Timers Omitted", flag2, onChange);
 				flag = true;

@@ -49,7 +49,7 @@ namespace Havok.Vdb
             {
                 // Current options can be absent, in which case null is returned rather than
                 // converting.
-                hkVdbDisplayOptions* o = Module1.cns(m_displayHandler);
+                hkVdbDisplayOptions* o = Module1.hkVdbDisplayHandler_getDisplayOptions(m_displayHandler);
                 return (o != null) ? Module1.bsi(o) : null;
             }
         }
@@ -71,7 +71,7 @@ namespace Havok.Vdb
             CameraAdded = new CameraEventSource();
             CameraRemoved = new CameraEventSource();
 
-            m_displayHandler = Module1.cqw(client);
+            m_displayHandler = Module1.hkVdbClient_getDisplayHandler(client);
             // Applied after the display handler is obtained and before the signaler is built.
             Module1.ApplyMemoryState(Module1.CaptureMemoryState());
 
@@ -92,16 +92,15 @@ namespace Havok.Vdb
             // reads the handler through the client.
             Module1.ReleaseReference((hkReferencedObject*)m_displayHandler);
 
-            // The default options use their own allocate and free pair with 112 bytes, separate
-            // from the signaler's.
-            hkVdbDisplayOptions* optionsMem = (hkVdbDisplayOptions*)Module1.cwa(112ul);
+            // The default options get their own block of 112 bytes, separate from the signaler's.
+            hkVdbDisplayOptions* optionsMem = (hkVdbDisplayOptions*)Module1.AllocateNative(112ul);
             try
             {
-                m_defaultOptions = (optionsMem != null) ? Module1.cwc(optionsMem) : null;
+                m_defaultOptions = (optionsMem != null) ? Module1.ConstructDisplayOptions(optionsMem) : null;
             }
             catch
             {
-                Module1.cwb(optionsMem, 112ul);
+                Module1.FreeNative(optionsMem, 112ul);
                 throw;
             }
         }
@@ -118,7 +117,7 @@ namespace Havok.Vdb
             }
             if (m_defaultOptions != null)
             {
-                Module1.cwb(m_defaultOptions, 112ul);
+                Module1.FreeNative(m_defaultOptions, 112ul);
                 m_defaultOptions = null;
             }
         }

@@ -35,7 +35,7 @@ namespace Havok.Vdb
 					{
 						if (memory != null)
 						{
-							widget = Module1.coz(memory);
+							widget = Module1.ConstructStatLineGraphWidget(memory);
 							constructed = true;
 						}
 						else
@@ -122,7 +122,7 @@ namespace Havok.Vdb
 					{
 						if (memory != null)
 						{
-							widget = Module1.cpc(memory);
+							widget = Module1.ConstructLocalStatLineGraphWidget(memory);
 							constructed = true;
 						}
 						else
@@ -200,7 +200,7 @@ namespace Havok.Vdb
 					{
 						if (memory != null)
 						{
-							widget = Module1.cpf(memory);
+							widget = Module1.ConstructLocalLiveStatLineGraphWidget(memory);
 							constructed = true;
 						}
 						else
@@ -278,7 +278,7 @@ namespace Havok.Vdb
 					{
 						if (memory != null)
 						{
-							widget = Module1.cpi(memory);
+							widget = Module1.ConstructMemStatLineGraphWidget(memory);
 							constructed = true;
 						}
 						else
@@ -358,7 +358,7 @@ namespace Havok.Vdb
 					{
 						if (memory != null)
 						{
-							widget = Module1.crt(memory);
+							widget = Module1.ConstructGroupMemLineGraphWidget(memory);
 							constructed = true;
 						}
 						else
@@ -424,13 +424,13 @@ namespace hkReflect
 		[SpecialName]
 		public static unsafe void CopyFromPointer(CompoundVar* target, CompoundVar* source)
 		{
-			Module1.dnq(target, source);
+			Module1.CopyReflectVar(target, source);
 		}
 		
 		[SpecialName]
 		public static unsafe void DestroyAt(CompoundVar* target)
 		{
-			Module1.dnp(target);
+			Module1.DestroyReflectVar(target);
 		}
 	}
 }
@@ -1151,7 +1151,7 @@ namespace Havok.Vdb
 			// 1/256 (0.00390625) into 0..1. For example, hue steps 0, 77, 154, 231, 52 (308 % 256)
 			// give fractions 0, 0.30, 0.60, 0.90, 0.20, so neighbouring timers get well separated
 			// colours.
-			uint color = Module1.dia(Module1.axl * 0.00390625f, 0.6f, 1f, 1f);
+			uint color = Module1.PackColorFromHsv(Module1.axl * 0.00390625f, 0.6f, 1f, 1f);
 			// The step wraps modulo 256, so the hue counter stays in 0..255. It is static and
 			// shared by every storage instance.
 			Module1.axl= ((Module1.axl + 77) % 256);

@@ -69,7 +69,7 @@ namespace Havok.Vdb
 			CategoryRegistered = new CategoryRegisteredEventSource();
 			CategoryUnregistered = new CategoryUnregisteredEventSource();
 			m_cliObjectHandler = objectHandler;
-			m_processHandler = Module1.cqv(client);
+			m_processHandler = Module1.hkVdbClient_getProcessHandler(client);
 			Module1.ApplyMemoryState(Module1.CaptureMemoryState());
 			m_signaler = Module1.CreateProcessSignaler((ProcessHandlerSignaler*)Module1.AllocateNative(Module1.ProcessHandlerSignalerSize), this, client);
 			// The signaler holds its own reference to the native handler.

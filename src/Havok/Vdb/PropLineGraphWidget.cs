@@ -43,7 +43,7 @@ namespace Havok.Vdb
 			{
 				watch.PropertyChanged -= handler;
 			}
-			Module1.ctv((hkgVdbPropLineGraphWidget*)m_widget);
+			Module1.hkgVdbPropLineGraphWidget_clearWatches((hkgVdbPropLineGraphWidget*)m_widget);
 		}
 
 		protected void RefreshWatch(VdbObjectWatch watch)

@@ -26,7 +26,7 @@ namespace Havok.Vdb
 					{
 						if (ptr != null)
 						{
-							result = Module1.crs(ptr);
+							result = Module1.ConstructPropLineGraphWidget(ptr);
 							flag = true;
 						}
 						else

@@ -88,8 +88,8 @@ namespace Havok.Vdb
         public ushort FrameSampleWindowSize
         {
             // A ushort, so the window ranges from 0 to 65535 frames.
-            get { unsafe { return Module1.dej(this.m_statsHandler); } }
-            set { unsafe { Module1.dei(this.m_statsHandler, value); } }
+            get { unsafe { return Module1.hkVdbStatsHandler_getFrameSampleWindowSize(this.m_statsHandler); } }
+            set { unsafe { Module1.hkVdbStatsHandler_setFrameSampleWindowSize(this.m_statsHandler, value); } }
         }
 
         /// <summary>
@@ -101,7 +101,7 @@ namespace Havok.Vdb
             get
             {
                 FrameStatsUpdatedEventArgs args = new FrameStatsUpdatedEventArgs();
-                unsafe { Module1.bya(this, args, Module1.dem(this.m_statsHandler)); }
+                unsafe { Module1.bya(this, args, Module1.hkVdbStatsHandler_getFrameStats(this.m_statsHandler)); }
                 return args;
             }
         }
@@ -124,8 +124,8 @@ namespace Havok.Vdb
             GroupMemoryStatsUpdated = new TimerStatsUpdatedEventSource();
             FrameStatsUpdated = new FrameStatsUpdatedEventSource();
 
-            m_processHandler = Module1.cqv(client);
-            m_statsHandler = Module1.dff(client);
+            m_processHandler = Module1.hkVdbClient_getProcessHandler(client);
+            m_statsHandler = Module1.hkVdbClient_getStatsHandler(client);
             // Must run after the handlers are obtained and before their references are dropped.
             Module1.ApplyMemoryState(Module1.CaptureMemoryState());
             Module1.ReleaseReference((hkReferencedObject*)m_processHandler);

@@ -56,7 +56,7 @@ namespace Havok.Vdb.Convert.Object
 		{
 			hkUtf8.WideFromUtf8 wideName;
 			Module1.InitWideFromUtf8(&wideName, name);
-			var property = CreateProperty(Module1.dnr(&wideName), Module1.ReadPropertyValue(var, raw));
+			var property = CreateProperty(Module1.WideChars(&wideName), Module1.ReadPropertyValue(var, raw));
 			Module1.DisposeUtf8Storage((Utf8Storage*)&wideName);
 			return property;
 		}
