@@ -49,8 +49,8 @@ internal partial class Module1
 
     internal static unsafe sbyte* MarshalPropertyPath(object cliobject, string cliproppath, hkStringBuf* hkstorage)
     {
-        cci(cliproppath, hkstorage);
-        ccy(cliobject, hkstorage, 0, 0);
+        SetStringBufText(cliproppath, hkstorage);
+        ReplaceWithObjectText(cliobject, hkstorage, 0, 0);
         return hkStringBuf_cString(hkstorage);
     }
 

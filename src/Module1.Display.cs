@@ -11,7 +11,7 @@ internal struct DisplayHandlerSignaler
 
 internal unsafe partial class Module1
 {
-    internal static DisplayHandlerSignaler* bsk(DisplayHandlerSignaler* e, DisplayHandler owner, hkVdbClient* client)
+    internal static DisplayHandlerSignaler* DisplayHandlerSignaler_new(DisplayHandlerSignaler* e, DisplayHandler owner, hkVdbClient* client)
     {
         var h = hkVdbClient_getDisplayHandler(client);
         hkVdbDisplayHandler_displayOptionsSet(h).Subscribe(e, (s, options) => CmdOwner<DisplayHandler>(s)?.OnDisplayOptionsSet(CreateDisplayOptionsSetArgs(options)));
@@ -35,11 +35,11 @@ internal unsafe partial class Module1
     internal static DisplayOptionsSetEventArgs CreateDisplayOptionsSetArgs(hkVdbDisplayOptions* options)
     {
         var args = new DisplayOptionsSetEventArgs();
-        args._DisplayOptions = bsi(options);
+        args._DisplayOptions = CreateDisplayOptions(options);
         return args;
     }
 
-    internal static DisplayOptions bsi(hkVdbDisplayOptions* options)
+    internal static DisplayOptions CreateDisplayOptions(hkVdbDisplayOptions* options)
     {
         var o = new DisplayOptions();
         o._Up = ReadVectorFromHkStorage(&options->m_up);

@@ -91,7 +91,7 @@ internal unsafe partial class Module1
     /// <summary>
     /// Sets the buffer to the path's UTF-8 text.
     /// </summary>
-    internal static void cci(string cliproppath, hkStringBuf* hkstorage)
+    internal static void SetStringBufText(string cliproppath, hkStringBuf* hkstorage)
     {
         hkUtf8.Utf8FromWide path;
         InitUtf8FromWide(&path, cliproppath);
@@ -103,7 +103,7 @@ internal unsafe partial class Module1
     /// Replaces count bytes of the buffer at index with the object's invariant text (a null object
     /// has none), so MarshalPropertyPath puts the object's text before the path.
     /// </summary>
-    internal static void ccy(object cliobject, hkStringBuf* hkstorage, int index, int count)
+    internal static void ReplaceWithObjectText(object cliobject, hkStringBuf* hkstorage, int index, int count)
     {
         hkUtf8.Utf8FromWide text;
         InitUtf8FromWide(&text, string.Format(CultureInfo.InvariantCulture, "{0}", cliobject));

@@ -18,9 +18,9 @@ internal unsafe partial class Module1
     /// <summary>
     /// The hue counter of the default timer colours (see TimerNodeStateStorage).
     /// </summary>
-    internal static int axl;
+    internal static int DefaultTimerHue;
 
-    internal static TimerStatsSignaler* byk(TimerStatsSignaler* e, StatsHandler owner, hkVdbClient* client)
+    internal static TimerStatsSignaler* CreateTimerStatsSignaler(TimerStatsSignaler* e, StatsHandler owner, hkVdbClient* client)
     {
         var handler = hkVdbClient_getStatsHandler(client);
         hkVdbStatsHandler_frameStatsUpdated(handler).Subscribe(e, (s, stats) =>
@@ -29,7 +29,7 @@ internal unsafe partial class Module1
             if (h != null)
             {
                 var args = new FrameStatsUpdatedEventArgs();
-                bya(h, args, stats);
+                PopulateFrameStats(h, args, stats);
                 h.OnFrameStatsUpdated(args);
             }
         });
@@ -37,21 +37,21 @@ internal unsafe partial class Module1
         return InitCmdSignaler(e, owner, handler);
     }
 
-    internal static LocalTimerStatsSignaler* byh(LocalTimerStatsSignaler* e, StatsHandler owner, hkVdbClient* client)
+    internal static LocalTimerStatsSignaler* CreateLocalTimerStatsSignaler(LocalTimerStatsSignaler* e, StatsHandler owner, hkVdbClient* client)
     {
         var handler = hkVdbClient_getStatsHandler(client);
         SubscribeTimerStats(e, handler, TimerStatsType.LocalTimer, h => h.LocalTimerStatsUpdated, (h, args) => h.OnLocalTimerStatsUpdated(args));
         return InitCmdSignaler(e, owner, handler);
     }
 
-    internal static LocalLiveTimerStatsSignaler* byf(LocalLiveTimerStatsSignaler* e, StatsHandler owner, hkVdbClient* client)
+    internal static LocalLiveTimerStatsSignaler* CreateLocalLiveTimerStatsSignaler(LocalLiveTimerStatsSignaler* e, StatsHandler owner, hkVdbClient* client)
     {
         var handler = hkVdbClient_getStatsHandler(client);
         SubscribeTimerStats(e, handler, TimerStatsType.LocalLiveTimer, h => h.LocalLiveTimerStatsUpdated, (h, args) => h.OnLocalLiveTimerStatsUpdated(args));
         return InitCmdSignaler(e, owner, handler);
     }
 
-    internal static GroupMemoryStatsSignaler* byd(GroupMemoryStatsSignaler* e, StatsHandler owner, hkVdbClient* client)
+    internal static GroupMemoryStatsSignaler* CreateGroupMemoryStatsSignaler(GroupMemoryStatsSignaler* e, StatsHandler owner, hkVdbClient* client)
     {
         var handler = hkVdbClient_getStatsHandler(client);
         hkVdbStatsHandler_groupMemoryStats(handler).Subscribe(e, (s, stats) =>
@@ -125,7 +125,7 @@ internal unsafe partial class Module1
     /// <summary>
     /// Fills the args in place from the native frame stats, with one ProcessStats per process.
     /// </summary>
-    internal static void bya(StatsHandler target, FrameStatsUpdatedEventArgs dst, hkVdbFrameStats* stats)
+    internal static void PopulateFrameStats(StatsHandler target, FrameStatsUpdatedEventArgs dst, hkVdbFrameStats* stats)
     {
         dst._Count = stats->m_count;
         dst._ProcessStepMeanMs = stats->m_processStepMeanMs;

@@ -87,7 +87,7 @@ internal unsafe partial class Module1
     /// Every WeakRoot-style owner funnels into FreeGcHandle, so all of them share the same 8-byte
     /// handle layout.
     /// </summary>
-    internal static void ReleaseGcHandleForCk(WeakRootOwner *e) => FreeGcHandle((WeakRoot *)e);
+    internal static void FreeWeakRootOwnerHandle(WeakRootOwner *e) => FreeGcHandle((WeakRoot *)e);
 
     [SecurityCritical()]
     [DebuggerStepThrough()]
@@ -112,9 +112,9 @@ internal unsafe partial class Module1
 
     internal static IEnumerator<KeyValuePair<string, IProperty>> ConvertPropertyPairs(IEnumerator<KeyValuePair<string, IProperty>> pairsEnumerator) => ToPropertyDictionary(pairsEnumerator).GetEnumerator();
 
-    internal static void DisposeDbSlot(SignalSlots.FirstSlot *e) => DisposeSignalSlot((SignalSlots.Slot *)e);
+    internal static void DisposeFirstSlot(SignalSlots.FirstSlot *e) => DisposeSignalSlot((SignalSlots.Slot *)e);
 
-    internal static void DisposeCzSlot(WorkerPool.WorkerJob *e) => DisposeWorkerSlot((WorkerPool.Slot *)e);
+    internal static void DisposeWorkerJob(WorkerPool.WorkerJob *e) => DisposeWorkerSlot((WorkerPool.Slot *)e);
 
     /// <summary>
     /// Copies pairs in enumeration order. A duplicate key makes Dictionary.Add throw
@@ -202,7 +202,7 @@ internal unsafe partial class Module1
     /// Same flag scheme as DestructCmdBlock, applied to a 16-byte object. Bit 1 frees the storage
     /// after teardown, and bit 4 chooses delete over ReleaseCompactObjectMemory.
     /// </summary>
-    internal static void* DestructFaObject(CompactObject* e, uint flags)
+    internal static void* DestructCompactObject(CompactObject* e, uint flags)
     {
         DestroyCompactObject(e);
         if ((flags & 1u) != 0u) 
@@ -552,7 +552,7 @@ internal unsafe partial class Module1
     /// </summary>
     internal static void FreeHkBuffer(void *p, ulong size) => hkFreeEx(hkMemoryType.HK_MEMORY_TYPE_HEAP, p);
 
-    internal static void FreeIgHandle(WeakRoot2 *e) => FreeGcHandle((WeakRoot *)e);
+    internal static void FreeWeakRoot2Handle(WeakRoot2 *e) => FreeGcHandle((WeakRoot *)e);
 
     /// <summary>
     /// Same flag scheme again, but the non-delete path hands the pointer to the heap allocator with
@@ -569,7 +569,7 @@ internal unsafe partial class Module1
         return e;
     }
 
-    internal static void DisposeErSlot(ChannelState.ChannelQueue *e) => DisposeChannelSlot((ChannelState.Slot *)e);
+    internal static void DisposeChannelQueue(ChannelState.ChannelQueue *e) => DisposeChannelSlot((ChannelState.Slot *)e);
 
     /// <summary>
     /// A null list counts as empty, so the native array is resized to 0 and no items are read. The
@@ -615,10 +615,10 @@ internal unsafe partial class Module1
 	        } while (i < GetIntArraySize((IntArrayBase *)hkarray));
 	}
 
-    internal static void FreeJvHandle(WeakRoot3 *e) => FreeGcHandle((WeakRoot *)e);
-    internal static void DisposeCgSlot(SignalVariant25.Subscriber *e) => DisposeVariant25Slot((SignalVariant25.Slot *)e);
-    internal static void FreeKaHandle(WeakRoot4 *e) => FreeGcHandle((WeakRoot *)e);
-    internal static void DisposeCfSlot(SignalVariant24.Subscriber *e) => DisposeVariant24Slot((SignalVariant24.Slot *)e);
+    internal static void FreeWeakRoot3Handle(WeakRoot3 *e) => FreeGcHandle((WeakRoot *)e);
+    internal static void DisposeVariant25Subscriber(SignalVariant25.Subscriber *e) => DisposeVariant25Slot((SignalVariant25.Slot *)e);
+    internal static void FreeWeakRoot4Handle(WeakRoot4 *e) => FreeGcHandle((WeakRoot *)e);
+    internal static void DisposeVariant24Subscriber(SignalVariant24.Subscriber *e) => DisposeVariant24Slot((SignalVariant24.Slot *)e);
     internal static Vector ReadVectorFromHkPlain(hkVector4f *hkvec)
     {
         Vector r;
@@ -632,19 +632,19 @@ internal unsafe partial class Module1
         r.W = w;
         return r;
     }
-    internal static void DisposeEpSlot(ListenerSlot *e) => DisposeListenerSlot((ListenerSlotBase *)e);
-    internal static void FreeKnHandle(WeakRoot5 *e) => FreeGcHandle((WeakRoot *)e);
-    internal static void DisposeBvSlot(SignalVariant15.Subscriber *e) => DisposeVariant15Slot((SignalVariant15.Slot *)e);
-    internal static void DisposeBrSlot(SignalVariant11.Subscriber *e) => DisposeVariant11Slot((SignalVariant11.Slot *)e);
-    internal static void DisposeDbSlotKo(SignalSlots.SecondSlot *e) => DisposeSignalSlot((SignalSlots.Slot *)e);
+    internal static void DisposeListenerSlot(ListenerSlot *e) => DisposeListenerSlot((ListenerSlotBase *)e);
+    internal static void FreeWeakRoot5Handle(WeakRoot5 *e) => FreeGcHandle((WeakRoot *)e);
+    internal static void DisposeVariant15Subscriber(SignalVariant15.Subscriber *e) => DisposeVariant15Slot((SignalVariant15.Slot *)e);
+    internal static void DisposeVariant11Subscriber(SignalVariant11.Subscriber *e) => DisposeVariant11Slot((SignalVariant11.Slot *)e);
+    internal static void DisposeSecondSlot(SignalSlots.SecondSlot *e) => DisposeSignalSlot((SignalSlots.Slot *)e);
 
     internal static IList<string> ReadStringArray(StringArrayView *hkarray)
     {
         var convert = default(StringFromNativeConverter);
         return ConvertHkToStringList(hkarray, convert);
     }
-    internal static void FreeKuHandle(WeakRoot6 *e) => FreeGcHandle((WeakRoot *)e);
-    internal static void DisposeCeSlot(SignalVariant23.Subscriber *e) => DisposeVariant23Slot((SignalVariant23.Slot *)e);
+    internal static void FreeWeakRoot6Handle(WeakRoot6 *e) => FreeGcHandle((WeakRoot *)e);
+    internal static void DisposeVariant23Subscriber(SignalVariant23.Subscriber *e) => DisposeVariant23Slot((SignalVariant23.Slot *)e);
 
     internal static Color ReadColorFromHkAlt(uint hkcolor)
     {
@@ -668,10 +668,10 @@ internal unsafe partial class Module1
             return;
         }
     }
-    internal static void FreeLvHandle(WeakRoot7 *e) => FreeGcHandle((WeakRoot *)e);
+    internal static void FreeWeakRoot7Handle(WeakRoot7 *e) => FreeGcHandle((WeakRoot *)e);
     internal static void DisposeRegistryHandle(RegistryRootOwner *e) => FreeDisposedRegistryHandle((RegistryRoot *)e);
     internal static void DisposeObjectsChangedHandle(ObjectsChangedRootOwner *e) => FreeObjectsChangedHandle((ObjectsChangedRoot *)e);
-    internal static void FreeLuHandle(WeakRoot8 *e) => FreeGcHandle((WeakRoot *)e);
+    internal static void FreeWeakRoot8Handle(WeakRoot8 *e) => FreeGcHandle((WeakRoot *)e);
     [SecuritySafeCritical()]
     internal static ObjectsChangedEventArgs GetObjectsChangedArgsTarget(ObjectsChangedRoot *e)
     {
@@ -734,12 +734,12 @@ internal unsafe partial class Module1
         return ConvertHkToUlongList(hkarray, convert);
     }
 
-    internal static void DisposeBkSlot(SignalVariant04.Subscriber *e) => DisposeVariant04Slot((SignalVariant04.Slot *)e);
-    internal static void DisposeCbSlot(SignalVariant20.Subscriber *e) => DisposeVariant20Slot((SignalVariant20.Slot *)e);
-    internal static void DisposeCaSlot(SignalVariant19.Subscriber *e) => DisposeVariant19Slot((SignalVariant19.Slot *)e);
-    internal static void DisposeCcSlot(EventQueue.EventEntry *e) => DisposeEventQueueSlot((EventQueue.Slot *)e);
-    internal static void DisposeBzSlot(SignalVariant18.Subscriber *e) => DisposeVariant18Slot((SignalVariant18.Slot *)e);
-    internal static void DisposeDbSlotMa(SignalSlots.ThirdSlot *e) => DisposeSignalSlot((SignalSlots.Slot *)e);
+    internal static void DisposeVariant04Subscriber(SignalVariant04.Subscriber *e) => DisposeVariant04Slot((SignalVariant04.Slot *)e);
+    internal static void DisposeVariant20Subscriber(SignalVariant20.Subscriber *e) => DisposeVariant20Slot((SignalVariant20.Slot *)e);
+    internal static void DisposeVariant19Subscriber(SignalVariant19.Subscriber *e) => DisposeVariant19Slot((SignalVariant19.Slot *)e);
+    internal static void DisposeEventEntry(EventQueue.EventEntry *e) => DisposeEventQueueSlot((EventQueue.Slot *)e);
+    internal static void DisposeVariant18Subscriber(SignalVariant18.Subscriber *e) => DisposeVariant18Slot((SignalVariant18.Slot *)e);
+    internal static void DisposeThirdSlot(SignalSlots.ThirdSlot *e) => DisposeSignalSlot((SignalSlots.Slot *)e);
 
     /// <summary>
     /// The list is presized to the view's count. An empty view returns an empty list without
@@ -762,12 +762,12 @@ internal unsafe partial class Module1
         return h;
     }
 
-    internal static void FreeMpHandle(WeakRoot9 *e) => FreeGcHandle((WeakRoot *)e);
-    internal static void DisposeBlSlot(MemoryBlock.MemoryBlockPage *e) => DisposeMemoryBlockSlot((MemoryBlock.Slot *)e);
-    internal static void DisposeBkSlotMn(SignalVariant04.SecondSubscriber *e) => DisposeVariant04Slot((SignalVariant04.Slot *)e);
-    internal static void FreeMwHandle(WeakRoot10 *e) => FreeGcHandle((WeakRoot *)e);
-    internal static void DisposeBmSlot(SignalVariant06.Subscriber *e) => DisposeVariant06Slot((SignalVariant06.Slot *)e);
-    internal static void FreeNfHandle(WeakRoot11 *e) => FreeGcHandle((WeakRoot *)e);
+    internal static void FreeWeakRoot9Handle(WeakRoot9 *e) => FreeGcHandle((WeakRoot *)e);
+    internal static void DisposeMemoryBlockPage(MemoryBlock.MemoryBlockPage *e) => DisposeMemoryBlockSlot((MemoryBlock.Slot *)e);
+    internal static void DisposeVariant04SecondSubscriber(SignalVariant04.SecondSubscriber *e) => DisposeVariant04Slot((SignalVariant04.Slot *)e);
+    internal static void FreeWeakRoot10Handle(WeakRoot10 *e) => FreeGcHandle((WeakRoot *)e);
+    internal static void DisposeVariant06Subscriber(SignalVariant06.Subscriber *e) => DisposeVariant06Slot((SignalVariant06.Slot *)e);
+    internal static void FreeWeakRoot11Handle(WeakRoot11 *e) => FreeGcHandle((WeakRoot *)e);
     /// <summary>
     /// Disposes the platform info part in place and returns the same pointer. The memory is not
     /// freed here.
@@ -783,9 +783,9 @@ internal unsafe partial class Module1
         var convert = default(IntFromNativeConverter);
         return ConvertHkToIntList(hkarray, convert);
     }
-    internal static void DisposeBjSlot(SignalVariant03.Subscriber *e) => DisposeVariant03Slot((SignalVariant03.Slot *)e);
-    internal static void DisposeBiSlot(SignalVariant02.Subscriber *e) => DisposeVariant02Slot((SignalVariant02.Slot *)e);
-    internal static void DisposeBhSlot(StreamBuffer.StreamBufferChunk *e) => DisposeStreamBufferSlot((StreamBuffer.Slot *)e);
+    internal static void DisposeVariant03Subscriber(SignalVariant03.Subscriber *e) => DisposeVariant03Slot((SignalVariant03.Slot *)e);
+    internal static void DisposeVariant02Subscriber(SignalVariant02.Subscriber *e) => DisposeVariant02Slot((SignalVariant02.Slot *)e);
+    internal static void DisposeStreamBufferChunk(StreamBuffer.StreamBufferChunk *e) => DisposeStreamBufferSlot((StreamBuffer.Slot *)e);
 
     /// <summary>
     /// The list is presized from the view size, and an empty view returns an empty list.

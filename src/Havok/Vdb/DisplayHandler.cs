@@ -50,7 +50,7 @@ namespace Havok.Vdb
                 // Current options can be absent, in which case null is returned rather than
                 // converting.
                 hkVdbDisplayOptions* o = Module1.hkVdbDisplayHandler_getDisplayOptions(m_displayHandler);
-                return (o != null) ? Module1.bsi(o) : null;
+                return (o != null) ? Module1.CreateDisplayOptions(o) : null;
             }
         }
 
@@ -58,7 +58,7 @@ namespace Havok.Vdb
         {
             // Not null-checked; depends on the default options having been allocated in the
             // constructor.
-            get { return Module1.bsi(m_defaultOptions); }
+            get { return Module1.CreateDisplayOptions(m_defaultOptions); }
         }
 
         ////////////////////////////////////////////
@@ -80,7 +80,7 @@ namespace Havok.Vdb
             DisplayHandlerSignaler* signalerMem = (DisplayHandlerSignaler*)Module1.AllocateNative(104ul);
             try
             {
-                m_signaler = (signalerMem != null) ? Module1.bsk(signalerMem, this, client) : null;
+                m_signaler = (signalerMem != null) ? Module1.DisplayHandlerSignaler_new(signalerMem, this, client) : null;
             }
             catch
             {
@@ -108,7 +108,7 @@ namespace Havok.Vdb
         /// <summary>
         /// Releases the signaler and the default options; a second call does nothing.
         /// </summary>
-        private unsafe void dov()
+        private unsafe void ReleaseNativeResources()
         {
             if (m_signaler != null)
             {
@@ -127,7 +127,7 @@ namespace Havok.Vdb
         /// </summary>
         private void Dispose(bool disposing)
         {
-            dov();
+            ReleaseNativeResources();
         }
 
         public void Dispose()

@@ -1151,10 +1151,10 @@ namespace Havok.Vdb
 			// 1/256 (0.00390625) into 0..1. For example, hue steps 0, 77, 154, 231, 52 (308 % 256)
 			// give fractions 0, 0.30, 0.60, 0.90, 0.20, so neighbouring timers get well separated
 			// colours.
-			uint color = Module1.PackColorFromHsv(Module1.axl * 0.00390625f, 0.6f, 1f, 1f);
+			uint color = Module1.PackColorFromHsv(Module1.DefaultTimerHue * 0.00390625f, 0.6f, 1f, 1f);
 			// The step wraps modulo 256, so the hue counter stays in 0..255. It is static and
 			// shared by every storage instance.
-			Module1.axl= ((Module1.axl + 77) % 256);
+			Module1.DefaultTimerHue= ((Module1.DefaultTimerHue + 77) % 256);
 			Color c = Module1.ReadColorFromHkLast(color);
 			newState.Color= c;
 			return newState;

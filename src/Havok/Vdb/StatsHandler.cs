@@ -101,7 +101,7 @@ namespace Havok.Vdb
             get
             {
                 FrameStatsUpdatedEventArgs args = new FrameStatsUpdatedEventArgs();
-                unsafe { Module1.bya(this, args, Module1.hkVdbStatsHandler_getFrameStats(this.m_statsHandler)); }
+                unsafe { Module1.PopulateFrameStats(this, args, Module1.hkVdbStatsHandler_getFrameStats(this.m_statsHandler)); }
                 return args;
             }
         }
@@ -137,7 +137,7 @@ namespace Havok.Vdb
             try
             {
                 // A null allocation leaves the signaler null instead of throwing.
-                m_timerStatsSignaler = (timerMem != null) ? Module1.byk(timerMem, this, client) : null;
+                m_timerStatsSignaler = (timerMem != null) ? Module1.CreateTimerStatsSignaler(timerMem, this, client) : null;
             }
             catch
             {
@@ -148,7 +148,7 @@ namespace Havok.Vdb
             LocalTimerStatsSignaler* localTimerMem = (LocalTimerStatsSignaler*)Module1.AllocateNative(80ul);
             try
             {
-                m_localTimerStatsSignaler = (localTimerMem != null) ? Module1.byh(localTimerMem, this, client) : null;
+                m_localTimerStatsSignaler = (localTimerMem != null) ? Module1.CreateLocalTimerStatsSignaler(localTimerMem, this, client) : null;
             }
             catch
             {
@@ -159,7 +159,7 @@ namespace Havok.Vdb
             LocalLiveTimerStatsSignaler* localLiveTimerMem = (LocalLiveTimerStatsSignaler*)Module1.AllocateNative(80ul);
             try
             {
-                m_localLiveTimerStatsSignaler = (localLiveTimerMem != null) ? Module1.byf(localLiveTimerMem, this, client) : null;
+                m_localLiveTimerStatsSignaler = (localLiveTimerMem != null) ? Module1.CreateLocalLiveTimerStatsSignaler(localLiveTimerMem, this, client) : null;
             }
             catch
             {
@@ -170,7 +170,7 @@ namespace Havok.Vdb
             GroupMemoryStatsSignaler* groupMemoryMem = (GroupMemoryStatsSignaler*)Module1.AllocateNative(80ul);
             try
             {
-                m_groupMemoryStatsSignaler = (groupMemoryMem != null) ? Module1.byd(groupMemoryMem, this, client) : null;
+                m_groupMemoryStatsSignaler = (groupMemoryMem != null) ? Module1.CreateGroupMemoryStatsSignaler(groupMemoryMem, this, client) : null;
             }
             catch
             {
@@ -184,7 +184,7 @@ namespace Havok.Vdb
         /// </summary>
         private void Dispose(bool disposing)
         {
-            dot();
+            ReleaseNativeResources();
         }
 
         public void Dispose()
@@ -198,7 +198,7 @@ namespace Havok.Vdb
         /// Unsubscribes and frees the four signalers; a second call finds them null and does
         /// nothing.
         /// </summary>
-        private unsafe void dot()
+        private unsafe void ReleaseNativeResources()
         {
             Module1.DeleteStatsSignaler(m_timerStatsSignaler, TimerStatsType.Timer);
             m_timerStatsSignaler = null;
