@@ -8,21 +8,19 @@ namespace Havok.Vdb
 		public unsafe BarGraphWidget(RenderSurface surface, hkgVdbWidgetManager* manager, string name)
 			: base(surface, manager, name, 13)
 		{
-			bool flag = false;
+			bool constructed = false;
 			try
 			{
-				bool flag2;
-				hkgVdbStatBarGraphWidget* ptr = (hkgVdbStatBarGraphWidget*)m_widget;
+				hkgVdbStatBarGraphWidget* widget = (hkgVdbStatBarGraphWidget*)m_widget;
 				// Without a native widget the option starts as true. Otherwise it is read from the
 				// native widget.
-				flag2 = ((ptr == null) ? true : Module1.ToBool(Module1.hkgVdbStatBarGraphWidget_getProcessTimersOmitted(ptr)));
-				PropertyChangedEventHandler onChange = OnPropertyChanged;
-				_Options.AddProperty("Process Timers Omitted", flag2, onChange);
-				flag = true;
+				bool processTimersOmitted = (widget == null) ? true : Module1.ToBool(Module1.hkgVdbStatBarGraphWidget_getProcessTimersOmitted(widget));
+				_Options.AddProperty("Process Timers Omitted", processTimersOmitted, OnPropertyChanged);
+				constructed = true;
 			}
 			finally
 			{
-				if (!flag)
+				if (!constructed)
 				{
 					base.Dispose(true);
 				}

@@ -14,21 +14,19 @@ namespace Havok.Vdb
 		internal unsafe PropLineGraphWidget(RenderSurface surface, hkgVdbWidgetManager* manager, string name)
 			: base(surface, manager, name)
 		{
-			bool flag = false;
+			bool constructed = false;
 			try
 			{
 				// The collection handler is attached before registration, so edits made after this
 				// point reach the native widget.
-				NotifyCollectionChangedEventHandler handler = OnCollectionChanged;
-				ObservableCollection<VdbObjectWatch> observableCollection = new ObservableCollection<VdbObjectWatch>();
-				observableCollection.CollectionChanged += handler;
-				PropertyChangedEventHandler onChange = OnPropertyChanged;
-				_Options.AddProperty("Watches", observableCollection, onChange);
-				flag = true;
+				ObservableCollection<VdbObjectWatch> watches = new ObservableCollection<VdbObjectWatch>();
+				watches.CollectionChanged += OnCollectionChanged;
+				_Options.AddProperty("Watches", watches, OnPropertyChanged);
+				constructed = true;
 			}
 			finally
 			{
-				if (!flag)
+				if (!constructed)
 				{
 					base.Dispose(true);
 				}
@@ -38,10 +36,9 @@ namespace Havok.Vdb
 		protected unsafe void RemoveAllWatches()
 		{
 			// Every known watch is unsubscribed before the native list is cleared.
-			PropertyChangedEventHandler handler = OnWatchPropertyChanged;
 			foreach (VdbObjectWatch watch in m_watches)
 			{
-				watch.PropertyChanged -= handler;
+				watch.PropertyChanged -= OnWatchPropertyChanged;
 			}
 			Module1.hkgVdbPropLineGraphWidget_clearWatches((hkgVdbPropLineGraphWidget*)m_widget);
 		}
@@ -113,13 +110,13 @@ namespace Havok.Vdb
 			if (list.Count > 0)
 			{
 				NotifyCollectionChangedEventHandler handler = OnCollectionChanged;
-				ObservableCollection<VdbObjectWatch> obj = (ObservableCollection<VdbObjectWatch>)_Options.GetPropertyValue("Watches");
-				obj.CollectionChanged -= handler;
+				ObservableCollection<VdbObjectWatch> watches = (ObservableCollection<VdbObjectWatch>)_Options.GetPropertyValue("Watches");
+				watches.CollectionChanged -= handler;
 				foreach (VdbObjectWatch rejected in list)
 				{
-					obj.Remove(rejected);
+					watches.Remove(rejected);
 				}
-				obj.CollectionChanged += handler;
+				watches.CollectionChanged += handler;
 			}
 		}
 
@@ -164,10 +161,7 @@ namespace Havok.Vdb
 			// the collection.
 			if (e.PropertyName == "Watches")
 			{
-				ObservableCollection<VdbObjectWatch> obj = (ObservableCollection<VdbObjectWatch>)propertyValue;
-				NotifyCollectionChangedEventHandler onCollectionChanged = OnCollectionChanged;
-				NotifyCollectionChangedEventArgs e2 = new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset);
-				onCollectionChanged(obj, e2);
+				OnCollectionChanged((ObservableCollection<VdbObjectWatch>)propertyValue, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
 			}
 		}
 	}

@@ -19,31 +19,31 @@ namespace Havok.Vdb
 				// uninstalling does not drop it.
 				if (m_widget == null && value)
 				{
-					hkgVdbPropLineGraphWidget* ptr = (hkgVdbPropLineGraphWidget*)Module1.AllocateNative(440uL);
-					bool flag = false;
-					hkgVdbPropLineGraphWidget* result;
+					hkgVdbPropLineGraphWidget* memory = (hkgVdbPropLineGraphWidget*)Module1.AllocateNative(440uL);
+					bool constructed = false;
+					hkgVdbPropLineGraphWidget* widget;
 					try
 					{
-						if (ptr != null)
+						if (memory != null)
 						{
-							result = Module1.ConstructPropLineGraphWidget(ptr);
-							flag = true;
+							widget = Module1.ConstructPropLineGraphWidget(memory);
+							constructed = true;
 						}
 						else
 						{
-							result = null;
-							flag = true;
+							widget = null;
+							constructed = true;
 						}
 					}
 					finally
 					{
 						// Reached only when the call above threw.
-						if (!flag)
+						if (!constructed)
 						{
-							Module1.FreeNative(ptr, 440uL);
+							Module1.FreeNative(memory, 440uL);
 						}
 					}
-					m_widget = (hkgVdbWidget*)result;
+					m_widget = (hkgVdbWidget*)widget;
 					// Subclasses get their setup hook only once the native widget exists.
 					InitCustomWidget();
 				}

@@ -61,16 +61,16 @@ namespace Havok.Vdb
 		{
 			// If setting the flags throws, the partly built base is disposed before the exception
 			// propagates.
-			bool flag = false;
+			bool constructed = false;
 			try
 			{
 				_Installed = true;
 				_Enabled = false;
-				flag = true;
+				constructed = true;
 			}
 			finally
 			{
-				if (!flag)
+				if (!constructed)
 				{
 					base.Dispose(true);
 				}
