@@ -28,7 +28,7 @@ internal unsafe partial class Module1
             do
             {
                 h.Add(ReadUtf8String(*StringViewAt(hkarray, i)));
-                i = i + 1;
+                i++;
             } while (i < GetStringViewSize(hkarray));
         return h;
     }

@@ -258,12 +258,12 @@ internal unsafe partial class Module1
     /// <summary>
     /// This is false both when the handle's target was collected and when it is not an HwndSource.
     /// </summary>
-    internal static bool HasHwndSource(HwndSourceWeakRoot *e) => (object)(GetHandleTarget((WeakRoot *)e).Target as HwndSource) != null;
+    internal static bool HasHwndSource(HwndSourceWeakRoot *e) => GetHandleTarget((WeakRoot *)e).Target is HwndSource;
     internal static HwndSource GetHwndSource(HwndSourceWeakRoot *e) => GetHandleTarget((WeakRoot *)e).Target as HwndSource;
     /// <summary>
     /// This is false both when the target is gone and when it is not a Panel.
     /// </summary>
-    internal static bool HasPanel(PanelWeakRoot *e) => (object)(GetHandleTarget((WeakRoot *)e).Target as Panel) != null;
+    internal static bool HasPanel(PanelWeakRoot *e) => GetHandleTarget((WeakRoot *)e).Target is Panel;
     internal static Panel GetPanel(PanelWeakRoot *e) => GetHandleTarget((WeakRoot *)e).Target as Panel;
     [SecuritySafeCritical()]
     internal static ValueType GetValueTypeTarget(ValueTypeRoot *e)
@@ -590,7 +590,7 @@ internal unsafe partial class Module1
             {
                 var item = cliarray[i];
                 *((long *)(UlongArrayAt((UlongArrayBase *)hkarray, i))) = (long)item;
-                i = i + 1;
+                i++;
             } while (i < GetUlongArraySize((UlongArrayBase *)hkarray));
     }
 	/// <summary>
@@ -611,7 +611,7 @@ internal unsafe partial class Module1
 	        {
 	            var item = cliarray[i];
 	            *(IntArrayAt((IntArrayBase *)hkarray, i)) = item;
-	            i = i + 1;
+	            i++;
 	        } while (i < GetIntArraySize((IntArrayBase *)hkarray));
 	}
 
@@ -757,7 +757,7 @@ internal unsafe partial class Module1
                 // back as 18446744073709551615.
                 var item = (ulong)(*((long *)p));
                 h.Add(item);
-                i = i + 1;
+                i++;
             } while (i < GetUlongViewSize(hkarray));
         return h;
     }
@@ -799,7 +799,7 @@ internal unsafe partial class Module1
             {
                 var p = IntViewAt(hkarray, i);
                 h.Add(*p);
-                i = i + 1;
+                i++;
             } while (i < GetIntViewSize(hkarray));
         return h;
     }

@@ -101,21 +101,19 @@ namespace Havok.Vdb
         [return: MarshalAs(UnmanagedType.U1)]
         public bool FlagWasSet(PlaybackFlags flag)
         {
-            return ((((_PreviousFlags & flag) == 0) 
-                    && ((_TargetFlags & flag) != 0)));
+            return (_PreviousFlags & flag) == 0 && (_TargetFlags & flag) != 0;
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
         public bool FlagWasCleared(PlaybackFlags flag)
         {
-            return ((((_PreviousFlags & flag) != 0) 
-                && ((_TargetFlags & flag) == 0)));
+            return (_PreviousFlags & flag) != 0 && (_TargetFlags & flag) == 0;
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
         public bool FlagChanged(PlaybackFlags flag)
         {
-            return (((_PreviousFlags & flag) != (_TargetFlags & flag)));
+            return (_PreviousFlags & flag) != (_TargetFlags & flag);
         }
 
         /// <summary>

@@ -81,7 +81,7 @@ namespace Havok.Vdb
 		{
 			foreach (RenderWidget widget in m_widgets)
 			{
-				((RenderWidgetImpl)(object)widget).UpdateBackend();
+				((RenderWidgetImpl)widget).UpdateBackend();
 			}
 		}
 
